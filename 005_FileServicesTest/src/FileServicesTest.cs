@@ -1,0 +1,52 @@
+using System;
+using Dravevio.Robotics.Paint.Io.FileService;
+using Dravevio.Robotics.Paint.Io.FileServicesProcess;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using System.Threading.Tasks;
+
+namespace FileServicesTest
+{
+    /// <summary>
+    /// Holds the assembly-wide setup that every other test class in this assembly depends on: the
+    /// hosted file service and the shared FTP server helper.
+    /// </summary>
+    [TestClass]
+    public class FileServicesTest
+    {
+        private static ServiceHoster _hoster;
+        private static FtpServerHelper _ftpServerHelper;
+
+        public static FtpServerHelper FtpServerHelper
+        {
+            get { return _ftpServerHelper; }
+        }
+
+        
+        [AssemblyInitialize]
+        public static void AssemblyInit(TestContext context)
+        {
+            _hoster = new ServiceHoster();
+            // The service is started on a background task, so AssemblyInit returns before
+            // StartService finishes and tests may begin while the service is still coming up.
+            Task.Factory.StartNew(() =>
+            {
+                _hoster.StartService();
+                Console.WriteLine();
+            });
+            _ftpServerHelper = FtpServerHelper.Instance;
+        }
+        /// <summary>
+        /// Stops the FTP helper before the service host; the field is cleared so later reads of
+        /// FtpServerHelper see null.
+        /// </summary>
+        [AssemblyCleanup]
+        public static void AssemblyCleanup()
+         {
+             
+             _ftpServerHelper.Stop();
+             _ftpServerHelper = null;
+             _hoster.Stop();
+         }
+
+    }
+}
