@@ -1,5 +1,4 @@
 using DRAVEVIO.Robotics.RobotStudio.Stations;
-using DRAVEVIO.Robotics.RobotStudio.Stations.Forms;
 using DRAVEVIO.Robotics.Math;
 using System;
 using System.Windows.Forms;
@@ -43,6 +42,7 @@ namespace CameraToWobjUpdate
 
         public override void OnSimulationStop(SmartComponent component)
         {
+            Reset(component);
         }
 
     }

@@ -1,6 +1,5 @@
 using DRAVEVIO.Robotics.Math;
 using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.Project;
 using DRAVEVIO.Robotics.RobotStudio.Stations;
 using System;
 using System.Collections.Generic;
