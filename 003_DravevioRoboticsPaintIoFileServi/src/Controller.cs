@@ -11,7 +11,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
 {
     /// <summary>
     /// Singleton that starts the file service process and owns the WCF clients that talk to it over
-    /// named pipes. For each remote file service id it counts local users and event subscribers, so
+    /// TCP on the loopback address. For each remote file service id it counts local users and event subscribers, so
     /// the service hears only about the first subscribe and the last unsubscribe.
     /// </summary>
     internal class Controller
@@ -249,8 +249,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// </summary>
         private bool CheckServiceIsRunning()
         {
-            NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-            EndpointAddress endpointAddress = new EndpointAddress("net.pipe://localhost/FileServiceFactory");
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            EndpointAddress endpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8731/FileServiceFactory");
             try
             {
                 using (var fileServiceFactoryClient = new FileServiceFactoryClient(binding, endpointAddress))
@@ -268,8 +268,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         private bool ConnectProcess()
         {
             _logger.LogInfo("ConnectProcess called");
-            NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-            EndpointAddress endpointAddress = new EndpointAddress("net.pipe://localhost/FileServiceFactory");
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            EndpointAddress endpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8731/FileServiceFactory");
             using (var fileServiceFactoryClient = new FileServiceFactoryClient(binding, endpointAddress))
             {
                 try
@@ -310,26 +310,26 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         private void SetupDistributionServiceClient()
         {
             //DistributionServiceServiceClient
-            NetNamedPipeBinding distributeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+            NetTcpBinding distributeBinding = new NetTcpBinding(SecurityMode.None);
             distributeBinding.OpenTimeout = new TimeSpan(0, 0, 30);
             distributeBinding.CloseTimeout = new TimeSpan(0, 0, 30);
             distributeBinding.SendTimeout = new TimeSpan(0, 0, 30);
             // An infinite receive timeout keeps an idle session from being closed between calls.
             distributeBinding.ReceiveTimeout = TimeSpan.MaxValue;
-            EndpointAddress distributeEndpointAddress = new EndpointAddress("net.pipe://localhost/DistributionService");
+            EndpointAddress distributeEndpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8733/DistributionService");
             _distributionServiceClient = new DistributionServiceServiceClient(distributeBinding, distributeEndpointAddress);
         }
 
         private void SetupFileServiceClient()
         {
             //FileServiceServiceClient
-            NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
             binding.OpenTimeout = new TimeSpan(0, 0, 30);
             binding.CloseTimeout = new TimeSpan(0, 0, 30);
             binding.SendTimeout = new TimeSpan(0, 0, 30);
             binding.ReceiveTimeout = TimeSpan.MaxValue;
             binding.MaxReceivedMessageSize = MaxTransfereSize;
-            EndpointAddress endpointAddress = new EndpointAddress("net.pipe://localhost/FileService");
+            EndpointAddress endpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8732/FileService");
             // This callback instance receives the duplex notifications sent by the service.
             FileServiceCallback callback = new FileServiceCallback();
             _fileServiceClient = new FileServiceServiceClient(new InstanceContext(callback), binding, endpointAddress);
@@ -362,12 +362,12 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         {
             try
             {
-                NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
+                NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
                 binding.OpenTimeout = new TimeSpan(0, 0, 30);
                 binding.CloseTimeout = new TimeSpan(0, 0, 30);
                 binding.SendTimeout = new TimeSpan(0, 0, 30);
                 binding.ReceiveTimeout = TimeSpan.MaxValue;
-                EndpointAddress endpointAddress = new EndpointAddress("net.pipe://localhost/FileServiceFactory");
+                EndpointAddress endpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8731/FileServiceFactory");
                 _fileServiceFactoryClient = new FileServiceFactoryClient(binding, endpointAddress);
             }
             catch (Exception ex)
@@ -481,8 +481,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// </summary>
         private bool WaitForService()
         {
-            NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-            EndpointAddress endpointAddress = new EndpointAddress("net.pipe://localhost/FileServiceFactory");
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+            EndpointAddress endpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8731/FileServiceFactory");
 
             var ok = false;
             var count = 0;
@@ -518,6 +518,12 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                 }
                 catch (TimeoutException)
                 {
+                    count++;
+                    Thread.Sleep(100);
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    // Mono reports a service that is not listening yet this way.
                     count++;
                     Thread.Sleep(100);
                 }

@@ -11,10 +11,10 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="namedPipeBindingDS">NamedPipe Binding</param>
-        /// <param name="namedPipeEndpointDS">NamedPipe Endpoint</param>
-        public DistributionServiceServiceClient(NetNamedPipeBinding namedPipeBindingDS, EndpointAddress namedPipeEndpointDS) 
-            : base(namedPipeBindingDS, namedPipeEndpointDS) {}
+        /// <param name="tcpBindingDS">Tcp Binding</param>
+        /// <param name="tcpEndpointDS">Tcp Endpoint</param>
+        public DistributionServiceServiceClient(NetTcpBinding tcpBindingDS, EndpointAddress tcpEndpointDS) 
+            : base(tcpBindingDS, tcpEndpointDS) {}
 
         /// <summary>
         /// Create a distribution set from given path.
@@ -23,7 +23,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// <param name="specialFolderName">The name of the specialFolders path that the filePath apply to.</param>
         /// <param name="filePath"></param>
         /// <returns></returns>
-        public DistributionSet GetDistributionSet(string machineId, string specialFolderName, string filePath)
+        public FileServiceShared.DistributionSet GetDistributionSet(string machineId, string specialFolderName, string filePath)
         {
             // Unlike the factory client, calls here take no lock, so concurrent callers share the
             // channel directly.

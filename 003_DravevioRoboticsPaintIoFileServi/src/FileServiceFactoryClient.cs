@@ -217,7 +217,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// Retrieves a list of status information for all fileservices
         /// </summary>
         /// <returns></returns>
-        public List<FileServiceStatus> GetFileServiceStatus()
+        public List<FileServiceShared.FileServiceStatus> GetFileServiceStatus()
         {
             lock (_lockObject)
             {

@@ -8,25 +8,25 @@ namespace Dravevio.Robotics.Paint.Io.FileService
     /// <summary>
     /// FileServiceServiceClient
     /// </summary>
-    internal class FileServiceServiceClient : ClientBase<IFileServiceService>, IFileServiceService
+    internal class FileServiceServiceClient : DuplexClientBase<IFileServiceService>, IFileServiceService
     {
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="namedPipeBindingFS">NamedPipe Binding</param>
-        /// <param name="namedPipeEndpointFS">NamedPipe Endpoint</param>
-        public FileServiceServiceClient(NetNamedPipeBinding namedPipeBindingFS, EndpointAddress namedPipeEndpointFS)
-            : base(namedPipeBindingFS, namedPipeEndpointFS) { }
+        /// <param name="tcpBindingFS">Tcp Binding</param>
+        /// <param name="tcpEndpointFS">Tcp Endpoint</param>
+        public FileServiceServiceClient(NetTcpBinding tcpBindingFS, EndpointAddress tcpEndpointFS)
+            : base(new InstanceContext(new FileServiceCallback()), tcpBindingFS, tcpEndpointFS) { }
 
         /// <summary>
         /// Overloaded constructor
         /// </summary>
         /// <param name="instanceContext">instance associated with the client</param>
-        /// <param name="namedPipeBindingFS">NamedPipe Binding</param>
-        /// <param name="namedPipeEndpointFS">NamedPipe Endpoint</param>
+        /// <param name="tcpBindingFS">Tcp Binding</param>
+        /// <param name="tcpEndpointFS">Tcp Endpoint</param>
         public FileServiceServiceClient(InstanceContext instanceContext,
-            NetNamedPipeBinding namedPipeBindingFS, EndpointAddress namedPipeEndpointFS)
-            : base(instanceContext, namedPipeBindingFS, namedPipeEndpointFS)
+            NetTcpBinding tcpBindingFS, EndpointAddress tcpEndpointFS)
+            : base(instanceContext, tcpBindingFS, tcpEndpointFS)
         { }
 
         /// <summary>
@@ -117,10 +117,9 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// <param name="fileServiceId">File service ID</param>
         /// <param name="path">Path to directory to get contents of</param>
         /// <returns>List of file system items</returns>
-        public List<FileSystemInfo> GetDir(int fileServiceId, string path, bool getCachedVersion = false)
+        public List<FileServiceShared.FileSystemInfo> GetDir(int fileServiceId, string path, bool getCachedVersion = false)
         {
-            // The list comes from the service; FileSystemInfo here is the System.IO type named in
-            // the contract.
+            // The list comes from the service as the contract's FileSystemInfo.
             return Channel.GetDir(fileServiceId, path, getCachedVersion);
         }
 
@@ -201,7 +200,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// </summary>
         /// <param name="fileServiceId">ID of fileservice</param>
         /// <returns></returns>
-        public FileServiceStatus GetStatus(int fileServiceId)
+        public FileServiceShared.FileServiceStatus GetStatus(int fileServiceId)
         {
             return Channel.GetStatus(fileServiceId);
         }

@@ -2,16 +2,6 @@ using Dravevio.Robotics.Paint.Io.FileServiceShared;
 
 namespace Dravevio.Robotics.Paint.Io.FileService 
 {
-    /// <summary>
-    /// The negative value marks a state that is not known.
-    /// </summary>
-    public enum RemoteFileServiceState
-    {
-        Undefined = -1,
-        Started = 0,
-        ShuttingDown = 1
-    }
-
     public class FileServiceStatus
     {
         /// <summary>

@@ -67,7 +67,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                     var distributionList = new System.Collections.Generic.List<Distribution>();
                     foreach (var distribution in distributionSet.DistributionList)
                     {
-                        distributionList.Add(new Distribution(distribution.MachineId, distribution.Action, distribution.DirectConnection));
+                        distributionList.Add(new Distribution(distribution.MachineId, (DistributionAction)distribution.Action, distribution.DirectConnection));
                     }
                     return new DistributionFolderSet(machineId, specialFolderId, distributionList, excludeList);
                 }
@@ -99,7 +99,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                     var distributionList = new System.Collections.Generic.List<Distribution>();
                     foreach (var distribution in distributionSet.DistributionList)
                     {
-                        distributionList.Add(new Distribution(distribution.MachineId, distribution.Action, distribution.DirectConnection));
+                        distributionList.Add(new Distribution(distribution.MachineId, (DistributionAction)distribution.Action, distribution.DirectConnection));
                     }
                     return new DistributionSet(distributionSet.OriginalFile, distributionList);
                 }

@@ -40,9 +40,10 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 
 			Log.Msg(Log.Severity.I, "Controller", "setting up keepAlive");
 			_checkRemoteProcessTimer = new Timer(new TimerCallback(CheckNeedToKeepProcessAlive));
-			// First check after 2 seconds, then every second; a client is dropped once its counter
-			// passes 5, so about six missed seconds without a KeepAlive.
-			_checkRemoteProcessTimer.Change(2000, 1000);
+			// First check after 10 seconds, time enough for a client that starts the process to
+			// connect under Mono, then every second; a client is dropped once its counter passes 5,
+			// so about six missed seconds without a KeepAlive.
+			_checkRemoteProcessTimer.Change(10000, 1000);
 			SetupVersionLog();
 			StartKeepAliveThread();
 		}
@@ -371,7 +372,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 				remoteProcess.IncrementRemoteProcessCounter();
 			}
 			// Zero clients ends the whole service, including right after startup if nobody
-			// connects within the first timer ticks; with a debugger attached the process stays
+			// connects before the first timer tick; with a debugger attached the process stays
 			// up.
 			if (_remoteClients.Count == 0)
 			{

@@ -54,6 +54,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
     /// </summary>
     static void Main(string[] args)
     {
+      new ConsoleLogger();
       var isDebug = Debugger.IsAttached;
       if (isDebug)
         ShowConsoleWindow();

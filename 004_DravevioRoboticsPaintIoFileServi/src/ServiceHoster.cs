@@ -38,20 +38,20 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 
       Controller.Current.SetState(State.Starting);
 
-      Uri baseAddress = new Uri("net.pipe://localhost/");
+      Uri baseAddress = new Uri("net.tcp://127.0.0.1:8731/");
 
       using (ServiceHost factoryHost = new ServiceHost(typeof(FileServiceFactory), baseAddress),
-                          fileServiceHost = new ServiceHost(typeof(FileServiceService), baseAddress),
-                          distributionHost = new ServiceHost(typeof(DistributionServiceService), baseAddress))
+                          fileServiceHost = new ServiceHost(typeof(FileServiceService), new Uri("net.tcp://127.0.0.1:8732/")),
+                          distributionHost = new ServiceHost(typeof(DistributionServiceService), new Uri("net.tcp://127.0.0.1:8733/")))
       {
         try
         {
           ServiceDebugBehavior sdb = factoryHost.Description.Behaviors.Find<ServiceDebugBehavior>();
           sdb.IncludeExceptionDetailInFaults = true;
 
-          NetNamedPipeBinding tcpb = new NetNamedPipeBinding();
+          NetTcpBinding tcpb = new NetTcpBinding();
           tcpb.SendTimeout = new TimeSpan(0, 0, 30);
-          tcpb.Security.Mode = NetNamedPipeSecurityMode.None;
+          tcpb.Security.Mode = SecurityMode.None;
 
           factoryHost.AddServiceEndpoint(typeof(IFileServiceFactory), tcpb, "FileServiceFactory");
 
@@ -59,9 +59,9 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
           ServiceDebugBehavior sdb2 = fileServiceHost.Description.Behaviors.Find<ServiceDebugBehavior>();
           sdb2.IncludeExceptionDetailInFaults = true;
 
-          NetNamedPipeBinding tcpb2 = new NetNamedPipeBinding();
+          NetTcpBinding tcpb2 = new NetTcpBinding();
           tcpb2.SendTimeout = new TimeSpan(0, 0, 30);
-          tcpb2.Security.Mode = NetNamedPipeSecurityMode.None;
+          tcpb2.Security.Mode = SecurityMode.None;
           tcpb2.MaxReceivedMessageSize = this.MaxTransfereSize;
 
           fileServiceHost.AddServiceEndpoint(typeof(IFileServiceService), tcpb2, "FileService");
@@ -69,9 +69,9 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
           ServiceDebugBehavior sdb3 = distributionHost.Description.Behaviors.Find<ServiceDebugBehavior>();
           sdb3.IncludeExceptionDetailInFaults = true;
 
-          NetNamedPipeBinding tcpb3 = new NetNamedPipeBinding();
+          NetTcpBinding tcpb3 = new NetTcpBinding();
           tcpb3.SendTimeout = new TimeSpan(0, 0, 30);
-          tcpb3.Security.Mode = NetNamedPipeSecurityMode.None;
+          tcpb3.Security.Mode = SecurityMode.None;
 
           distributionHost.AddServiceEndpoint(typeof(IDistributionServiceService), tcpb3, "DistributionService");
           

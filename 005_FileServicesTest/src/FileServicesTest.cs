@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Dravevio.Robotics.Paint.Io.FileService;
 using Dravevio.Robotics.Paint.Io.FileServicesProcess;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -25,6 +26,13 @@ namespace FileServicesTest
         [AssemblyInitialize]
         public static void AssemblyInit(TestContext context)
         {
+            // The helper writes the layout and rules that the hosted process code reads when it
+            // starts, so it comes first. The process settings point at them; they are set here
+            // because Mono does not read a test assembly's config into application settings.
+            _ftpServerHelper = FtpServerHelper.Instance;
+            var folder = Path.Combine(Path.GetDirectoryName(typeof(FileServicesTest).Assembly.Location), "PlantStructureTest");
+            Dravevio.Robotics.Paint.Io.FileServicesProcess.Properties.Settings.Default["PlantStructurePath"] = folder;
+            Dravevio.Robotics.Paint.Io.FileServicesProcess.Properties.Settings.Default["PathToLogFiles"] = Path.Combine(folder, "log");
             _hoster = new ServiceHoster();
             // The service is started on a background task, so AssemblyInit returns before
             // StartService finishes and tests may begin while the service is still coming up.
@@ -33,7 +41,6 @@ namespace FileServicesTest
                 _hoster.StartService();
                 Console.WriteLine();
             });
-            _ftpServerHelper = FtpServerHelper.Instance;
         }
         /// <summary>
         /// Stops the FTP helper before the service host; the field is cleared so later reads of

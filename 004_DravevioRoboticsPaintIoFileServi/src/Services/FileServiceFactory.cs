@@ -197,8 +197,8 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
         }
 
         /// <summary>
-        /// True only while the controller is in State.Initialized. Any other state reports the
-        /// service as not running.
+        /// True only while the controller is in State.Running, once the hosts are open. Any other
+        /// state reports the service as not running.
         /// </summary>
         public bool ServiceRunning(string processId)
         {
@@ -206,7 +206,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
             {
                 Log.Msg(Log.Severity.INFO, nameof(FileServiceFactory), "ServiceRunning");
 
-                if (Controller.Current.State == State.Initialized)
+                if (Controller.Current.State == State.Running)
                 {
                     return true;
                 }
