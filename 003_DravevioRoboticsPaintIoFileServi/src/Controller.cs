@@ -475,8 +475,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         }
         
         /// <summary>
-        /// Two limits share one counter. Connection failures retry every 100 ms until the count
-        /// passes 10. A reachable service that reports not running is polled every 300 ms until the
+        /// Two limits share one counter. Connection failures retry every 100 ms (500 ms when the
+        /// connection is refused) until the count passes 10. A reachable service that reports not running is polled every 300 ms until the
         /// count passes 200, about 60 s. A failure after more than 10 polls ends the wait.
         /// </summary>
         private bool WaitForService()
@@ -523,9 +523,11 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                 }
                 catch (System.Net.Sockets.SocketException)
                 {
-                    // Mono reports a service that is not listening yet this way.
+                    // Mono reports a service that is not listening yet this way, and a process
+                    // started under Mono takes a few seconds to listen, so these retries wait
+                    // longer.
                     count++;
-                    Thread.Sleep(100);
+                    Thread.Sleep(500);
                 }
             }
             return true;
