@@ -13,6 +13,10 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         Connecting,
         WrongUsernameOrPassword,
         Offline,
-        Online
+        Online,
+        // The service's FileServiceState names, so that a state parsed by name gets the client
+        // state of the same meaning.
+        Unknown = Unkown, Creating = Connecting, Initialize = Connecting, Ready = Online, IsOnline = Online,
+        WrongUserNameOrPassword = WrongUsernameOrPassword, FtpConnectionError = NotPossibleToConnect, NotConnected = Offline, NotOnline = Offline
     }
 }

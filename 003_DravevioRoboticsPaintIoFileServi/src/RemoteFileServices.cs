@@ -52,8 +52,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                 _fileChanged -= value;
                 lock (this)
                 {
-                    // This calls RemoveCacheUpdatedEvents even though the event is FileChanged.
-                    Controller.Current.RemoveCacheUpdatedEvents(_remoteFileServiceId, this);
+                    Controller.Current.RemoveFileChangedEvents(_remoteFileServiceId, this);
                 }
             }
         }

@@ -64,6 +64,10 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileSystem.FTP
             {
                 return false;
             }
+            catch (WebException e)
+            {
+                throw new FtpException(e.Message, e);
+            }
         }
 
         public override void CreateDirectory(string path, string userName, string userComment)

@@ -40,11 +40,21 @@ namespace FileServicesProcessTest
             using (Process process = Process.Start(new ProcessStartInfo(ProcessPath) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 process.BeginOutputReadLine();
-                SpinWait.SpinUntil(() => Listening(8731) && Listening(8732) && Listening(8733), 20000);
                 var factory = new ChannelFactory<IFileServiceFactory>(new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:8731/FileServiceFactory");
-                Assert.IsTrue(factory.CreateChannel().ServiceRunning("test"));
+                Assert.IsTrue(SpinWait.SpinUntil(() =>
+                {
+                    try
+                    {
+                        return factory.CreateChannel().ServiceRunning("test");
+                    }
+                    catch (Exception)
+                    {
+                        Thread.Sleep(200);
+                        return false;
+                    }
+                }, 20000));
                 factory.Abort();
-                Assert.IsTrue(new[] { 8732, 8733 }.All(Listening));
+                Assert.IsTrue(Listening(8732) && Listening(8733));
 
                 Assert.IsTrue(process.WaitForExit(30000), "the process did not end by itself");
                 Assert.AreEqual(0, process.ExitCode);
