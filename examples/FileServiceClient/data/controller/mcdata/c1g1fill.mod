@@ -1,0 +1,2 @@
+MODULE c1g1fill
+ENDMODULE
