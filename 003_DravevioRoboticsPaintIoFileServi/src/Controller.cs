@@ -11,8 +11,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
 {
     /// <summary>
     /// Singleton that starts the file service process and owns the WCF clients that talk to it over
-    /// TCP on the loopback address. For each remote file service id it counts local users and event subscribers, so
-    /// the service hears only about the first subscribe and the last unsubscribe.
+    /// TCP on the loopback address. For each remote file service id it counts local users and event
+    /// subscribers, so the service hears only about the first subscribe and the last unsubscribe.
     /// </summary>
     internal class Controller
     {
@@ -476,8 +476,9 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         
         /// <summary>
         /// Two limits share one counter. Connection failures retry every 100 ms (500 ms when the
-        /// connection is refused) until the count passes 10. A reachable service that reports not running is polled every 300 ms until the
-        /// count passes 200, about 60 s. A failure after more than 10 polls ends the wait.
+        /// connection is refused) until the count passes 10. A reachable service that reports not
+        /// running is polled every 300 ms until the count passes 200, about 60 s. A failure after
+        /// more than 10 polls ends the wait.
         /// </summary>
         private bool WaitForService()
         {

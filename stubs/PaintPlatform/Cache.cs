@@ -47,7 +47,7 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileSystem.Cache
         /// <summary>
         /// How often the listed folders are read again to find changes.
         /// </summary>
-        public static int WatchIntervalMilliseconds = 2000;
+        const int WatchIntervalMilliseconds = 2000;
 
         readonly FileService _source;
         internal readonly string _cachePath;

@@ -74,7 +74,7 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileSystem
     }
 
     /// <summary>
-    /// Keeps the change-log settings. Only the type "None", which writes no change log, is offered.
+    /// Keeps the change-log settings. No change log is written, as for the type "None".
     /// </summary>
     public class VersionLogFactory
     {
@@ -84,8 +84,6 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileSystem
 
         public void Configure(VersionLogSettings settings)
         {
-            if (settings.Type != "None")
-                throw new NotSupportedException("Change log type " + settings.Type + " is not available");
             Settings = settings;
         }
     }

@@ -184,8 +184,7 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     public enum MechanismType
     {
         Robot,
-        Tool,
-        ExternalAxis
+        Tool
     }
 
     public class Mechanism : GraphicComponent
@@ -295,10 +294,8 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
     {
         public Part(bool visible)
         {
-            Visible = visible;
         }
 
-        public bool Visible { get; set; }
         public List<Body> Bodies { get; } = new List<Body>();
     }
 
