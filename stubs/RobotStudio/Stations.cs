@@ -299,19 +299,51 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         public List<Body> Bodies { get; } = new List<Body>();
     }
 
-    public class DynamicProperty
+    /// <summary>
+    /// A named property or signal of a smart component; its owner hears of its changes.
+    /// </summary>
+    public abstract class ComponentItem
     {
-        object _value;
-
-        public DynamicProperty(string name, string valueType)
+        protected ComponentItem(string name)
         {
             Name = name;
-            ValueType = valueType;
         }
 
         public string Name { get; }
-        public string ValueType { get; }
         internal SmartComponent Owner { get; set; }
+    }
+
+    public class ComponentItemCollection<T> : KeyedCollection<string, T> where T : ComponentItem
+    {
+        readonly SmartComponent _owner;
+
+        internal ComponentItemCollection(SmartComponent owner)
+        {
+            _owner = owner;
+        }
+
+        protected override string GetKeyForItem(T item)
+        {
+            return item.Name;
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            item.Owner = _owner;
+            base.InsertItem(index, item);
+        }
+    }
+
+    public class DynamicProperty : ComponentItem
+    {
+        object _value;
+
+        public DynamicProperty(string name, string valueType) : base(name)
+        {
+            ValueType = valueType;
+        }
+
+        public string ValueType { get; }
 
         /// <summary>
         /// A change is passed to the owner's code-behind.
@@ -329,39 +361,14 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         }
     }
 
-    public class DynamicPropertyCollection : KeyedCollection<string, DynamicProperty>
-    {
-        readonly SmartComponent _owner;
-
-        internal DynamicPropertyCollection(SmartComponent owner)
-        {
-            _owner = owner;
-        }
-
-        protected override string GetKeyForItem(DynamicProperty item)
-        {
-            return item.Name;
-        }
-
-        protected override void InsertItem(int index, DynamicProperty item)
-        {
-            item.Owner = _owner;
-            base.InsertItem(index, item);
-        }
-    }
-
-    public class IOSignal
+    public class IOSignal : ComponentItem
     {
         object _value;
 
-        public IOSignal(string name)
+        public IOSignal(string name) : base(name)
         {
-            Name = name;
             _value = 0;
         }
-
-        public string Name { get; }
-        internal SmartComponent Owner { get; set; }
 
         /// <summary>
         /// A change is passed to the owner's code-behind.
@@ -379,40 +386,19 @@ namespace DRAVEVIO.Robotics.RobotStudio.Stations
         }
     }
 
-    public class IOSignalCollection : KeyedCollection<string, IOSignal>
-    {
-        readonly SmartComponent _owner;
-
-        internal IOSignalCollection(SmartComponent owner)
-        {
-            _owner = owner;
-        }
-
-        protected override string GetKeyForItem(IOSignal item)
-        {
-            return item.Name;
-        }
-
-        protected override void InsertItem(int index, IOSignal item)
-        {
-            item.Owner = _owner;
-            base.InsertItem(index, item);
-        }
-    }
-
     public class SmartComponent : GraphicComponent
     {
         public SmartComponent()
         {
             UniqueId = Guid.NewGuid().ToString();
-            Properties = new DynamicPropertyCollection(this);
-            IOSignals = new IOSignalCollection(this);
+            Properties = new ComponentItemCollection<DynamicProperty>(this);
+            IOSignals = new ComponentItemCollection<IOSignal>(this);
             GraphicComponents = new GraphicComponentCollection(this);
         }
 
         public string UniqueId { get; }
-        public DynamicPropertyCollection Properties { get; }
-        public IOSignalCollection IOSignals { get; }
+        public ComponentItemCollection<DynamicProperty> Properties { get; }
+        public ComponentItemCollection<IOSignal> IOSignals { get; }
         public GraphicComponentCollection GraphicComponents { get; }
         public SmartComponentCodeBehind CodeBehind { get; set; }
 
