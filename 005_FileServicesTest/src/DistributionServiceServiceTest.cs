@@ -344,6 +344,14 @@ namespace FileServicesTest
 			Assert.IsNull(actual, "Distribution set should return null");
 		}
 
+		[TestMethod]
+		public void GetDistributionSet_WithFileName_Failed_WhenFileExcludedByLaterRule()
+		{
+			// The third index rule excludes *.bak for R1, after a second rule without R1.
+			Assert.IsNotNull(RemoteDistributionServices.Current.GetDistributionSet(R1, SpecialFolderId.Temp, "hood.ndx"), "Distribution set should be found");
+			Assert.IsNull(RemoteDistributionServices.Current.GetDistributionSet(R1, SpecialFolderId.Temp, "hood.bak"), "Distribution set should return null");
+		}
+
 		/// <summary>
 		/// Unlike an unknown machine or a folder without rules, a folder the service does not
 		/// support throws DistributionServiceException instead of returning null.

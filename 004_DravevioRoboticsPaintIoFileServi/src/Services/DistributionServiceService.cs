@@ -47,7 +47,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
                                     Log.Msg(Log.Severity.Warnning, "DistributionServiceService", string.Format("GetDistributionSet - Not all machine ids in rule '{0}' have a relationship to each other.", rule.Name));
                                 }
                             }                            
-                            distributionListCount += distributionSet.DistributionList.Count;
+                            distributionListCount = distributionSet.DistributionList.Count;
                         }
                         if (distributionListCount > 0)
                         {
