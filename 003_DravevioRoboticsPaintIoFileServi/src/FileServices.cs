@@ -1,3 +1,4 @@
+using System;
 using Dravevio.Robotics.Paint.Io.FileServiceShared;
 
 namespace Dravevio.Robotics.Paint.Io.FileService 
@@ -5,13 +6,16 @@ namespace Dravevio.Robotics.Paint.Io.FileService
     public class FileServiceStatus
     {
         /// <summary>
-        /// Copies only the id and name. The constructor is internal, so only this assembly creates
-        /// instances.
+        /// Copies the id and name, and maps the state by name. The constructor is internal, so only
+        /// this assembly creates instances.
         /// </summary>
         internal FileServiceStatus(FileServiceShared.FileServiceStatus sharedStatus)
         {
             FileServiceId = sharedStatus.FileServiceId;
             Name = sharedStatus.Name;
+            RemoteFileServiceState state;
+            Enum.TryParse(sharedStatus.State.ToString(), out state);
+            State = state;
         }
 
         public int FileServiceId { get; private set; }

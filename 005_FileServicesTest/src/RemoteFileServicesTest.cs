@@ -89,6 +89,7 @@ namespace FileServicesTest
             Assert.AreEqual(RemoteFileServiceState.Online, RemoteFileServiceFactory.CheckConnectionStateOnIp(_ftpServerHelper.LocalIp, User, Password));
             Assert.AreEqual(RemoteFileServiceState.Offline, RemoteFileServiceFactory.CheckConnectionStateOnIp("127.0.0.3", User, Password));
             Assert.AreEqual(RemoteFileServiceState.Online, _remoteFs.State);
+            Assert.AreEqual(RemoteFileServiceState.Online, RemoteFileServiceFactory.GetFileServiceStatus().First(x => x.Name == _ftpServerHelper.LocalIp).State);
             Assert.ThrowsException<FileServiceException>(() => RemoteFileServiceFactory.CheckConnectionStateOnIp(_ftpServerHelper.LocalIp, " ", Password));
         }
 
