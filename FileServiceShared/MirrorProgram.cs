@@ -6,8 +6,9 @@ namespace Dravevio.Robotics.Paint.Io.FileServiceShared
 {
     /// <summary>
     /// Mirrors a RAPID paint program in the XZ plane for the robot on the other side of the booth:
-    /// the y of each robtarget position written in a move instruction and each \y:= argument is
-    /// negated. Everything else, joint targets and the text's layout included, stays as written.
+    /// the y of every position written as [[x,y,z],...] on a line and each \y:= argument are
+    /// negated, except the values on lines with joint-target data (MoveAbsJ lines and jointtarget
+    /// declarations). Everything else, the text's layout included, stays as written.
     /// </summary>
     public class MirrorProgram
     {
@@ -30,7 +31,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServiceShared
             StreamWriter writer = new StreamWriter(result);
             foreach (string line in lines)
             {
-                string mirrored = line.TrimStart().StartsWith("MoveAbsJ") ? line : RobTargetY.Replace(line, Negate, 1);
+                string mirrored = line.TrimStart().StartsWith("MoveAbsJ") || Regex.IsMatch(line, @"\bjointtarget\b") ? line : RobTargetY.Replace(line, Negate);
                 writer.Write(YArgument.Replace(mirrored, Negate));
             }
             writer.Flush();

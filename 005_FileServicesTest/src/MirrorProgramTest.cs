@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using Dravevio.Robotics.Paint.Io.FileServiceShared;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -133,6 +134,19 @@ namespace FileServicesTest
             mirroredStream.Seek(0, SeekOrigin.Begin);
             var reader = new StreamReader(mirroredStream);
             Assert.AreEqual(mirroredCode, reader.ReadToEnd());
+        }
+
+        [TestMethod]
+        public void MirrorMoveCAndJointTarget()
+        {
+            // Both targets of a MoveC are mirrored; joint-target data is not.
+            var jointTarget = "    CONST jointtarget jParkHood:=[[12,-35,20,0,45,0],[9E9,9E9,9E9,9E9,9E9,9E9]];\r\n";
+            var code = jointTarget + "        MoveC [[1300,120.5,900],[1,0,0,0]],[[1350,260,880],[1,0,0,0]],v500,z10,tool0;\r\n";
+            var mirroredCode = jointTarget + "        MoveC [[1300,-120.5,900],[1,0,0,0]],[[1350,-260,880],[1,0,0,0]],v500,z10,tool0;\r\n";
+
+            var mirroredStream = MirrorProgram.Current.MirrorMainProgram(new MemoryStream(Encoding.UTF8.GetBytes(code)));
+
+            Assert.AreEqual(mirroredCode, new StreamReader(mirroredStream).ReadToEnd());
         }
     }
 }
