@@ -13,6 +13,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         Mirror,
         Origin,
         // Other names of the same actions.
-        Transfer = Copy, InstallAndRestart = Mirror, MarkDirty = Origin
+        Transfer = Copy,
+        InstallAndRestart = Mirror,
+        MarkDirty = Origin
     }
 }

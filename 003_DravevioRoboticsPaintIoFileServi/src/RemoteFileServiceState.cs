@@ -16,7 +16,13 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         Online,
         // The service's FileServiceState names, so that a state parsed by name gets the client
         // state of the same meaning.
-        Unknown = Unkown, Creating = Connecting, Initialize = Connecting, Ready = Online, IsOnline = Online,
-        WrongUserNameOrPassword = WrongUsernameOrPassword, FtpConnectionError = NotPossibleToConnect, NotConnected = Offline, NotOnline = Offline
+        Creating = Connecting,
+        Initialize = Connecting,
+        Ready = Online,
+        IsOnline = Online,
+        WrongUserNameOrPassword = WrongUsernameOrPassword,
+        FtpConnectionError = NotPossibleToConnect,
+        NotConnected = Offline,
+        NotOnline = Offline
     }
 }

@@ -372,7 +372,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 				remoteProcess.IncrementRemoteProcessCounter();
 			}
 			// Zero clients ends the whole service, including right after startup if nobody
-			// connects before the first timer tick; with a debugger attached the process stays
+			// connects within the first timer ticks; with a debugger attached the process stays
 			// up.
 			if (_remoteClients.Count == 0)
 			{

@@ -8,7 +8,6 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
         Stopped,
         Starting,
         Running,
-        Stopping,
-        Initialized
+        Stopping
     }
 }

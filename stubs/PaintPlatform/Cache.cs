@@ -1,6 +1,6 @@
 // Replacement for DRAVEVIO.Robotics.Paint.IO.FileSystem.Cache: a file service that passes each call
-// to its source service, keeps the listings it has read and a copy of each file it has read in its
-// own folder, and watches the listed folders for new, changed and deleted files.
+// to its source service, keeps the listings it has read, and watches the listed folders for new,
+// changed and deleted files.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -132,13 +132,7 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileSystem.Cache
 
         public override Stream GetFile(string path)
         {
-            Stream stream = _source.GetFile(path);
-            string copy = Path.Combine(_cachePath, Normalize(path));
-            Directory.CreateDirectory(Path.GetDirectoryName(copy));
-            using (FileStream file = File.Create(copy))
-                stream.CopyTo(file);
-            stream.Seek(0, SeekOrigin.Begin);
-            return stream;
+            return _source.GetFile(path);
         }
 
         public override void Put(string path, Stream stream, string userName, string userComment)
@@ -225,7 +219,8 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileSystem.Cache
         public static CacheFactory Current { get; } = new CacheFactory();
 
         /// <summary>
-        /// A cache of source kept in cachePath; watchChanges starts watching the folders it lists.
+        /// A cache of source with its folder at cachePath; watchChanges starts watching the folders
+        /// it lists.
         /// </summary>
         public CacheFileService CreateLocalCache(FileService source, string cacheId, string cachePath, bool watchChanges)
         {

@@ -74,17 +74,15 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileSystem
     }
 
     /// <summary>
-    /// Keeps the change-log settings. No change log is written, as for the type "None".
+    /// Takes the change-log settings and stores nothing: no change log is written, as for the type
+    /// "None".
     /// </summary>
     public class VersionLogFactory
     {
         public static VersionLogFactory Current { get; } = new VersionLogFactory();
 
-        public VersionLogSettings Settings { get; private set; }
-
         public void Configure(VersionLogSettings settings)
         {
-            Settings = settings;
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for DRAVEVIO.Robotics.RobApi2, the robot controller API. No controller is reached: only
 // the controller that this machine simulates answers, the one named by the appSettings key
 // RobApi2.SimulatedController, and it reports the IPS address in RobApi2.SimulatedIps. Any other
-// address fails as an unreachable controller would.
+// address fails as an unreachable controller would. The RAPID execution state is not simulated: it
+// always reads "stopped".
 using System;
 using System.Configuration;
 using System.IO;

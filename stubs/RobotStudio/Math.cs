@@ -7,12 +7,6 @@ namespace DRAVEVIO.Robotics.Math
     public struct Vector2
     {
         public double u, v;
-
-        public Vector2(double u, double v)
-        {
-            this.u = u;
-            this.v = v;
-        }
     }
 
     public struct Vector3

@@ -109,7 +109,7 @@ namespace ftpdmin
                         case "USER": Reply("331 Password please"); break;
                         case "PASS": Reply("230 Logged in"); break;
                         case "SYST": Reply("215 UNIX Type: L8"); break;
-                        case "FEAT": Reply("211-Features:"); Reply(" SIZE"); Reply(" MDTM"); Reply(" EPSV"); Reply("211 End"); break;
+                        case "FEAT": Reply("211-Features:"); Reply(" SIZE"); Reply(" EPSV"); Reply("211 End"); break;
                         case "OPTS": case "TYPE": case "MODE": case "STRU": case "NOOP": case "ALLO": Reply("200 OK"); break;
                         case "PWD": case "XPWD": Reply("257 \"" + _cwd + "\" is the current folder"); break;
                         case "CWD":
@@ -153,10 +153,6 @@ namespace ftpdmin
                         case "SIZE":
                             if (!File.Exists(local)) { Reply("550 No such file"); break; }
                             Reply("213 " + new FileInfo(local).Length);
-                            break;
-                        case "MDTM":
-                            if (!File.Exists(local)) { Reply("550 No such file"); break; }
-                            Reply("213 " + File.GetLastWriteTimeUtc(local).ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
                             break;
                         case "DELE":
                             if (!File.Exists(local)) { Reply("550 No such file"); break; }

@@ -73,7 +73,7 @@ namespace FileServicesProcessTest
         public void Client_StartsTheProcess_AndStartsItAgainWhenKilled()
         {
             Settings.FileServicePath = ProcessPath;
-            Assert.IsNotNull(RemoteFileServiceFactory.GetFileServiceStatus().ToList());
+            RemoteFileServiceFactory.GetFileServiceStatus().ToList();
             Process first = ClientsProcess();
             int firstId = first.Id;
             Assert.IsFalse(first.HasExited);
@@ -92,7 +92,7 @@ namespace FileServicesProcessTest
                     return false;
                 }
             }, 30000));
-            Assert.IsNotNull(RemoteFileServiceFactory.GetFileServiceStatus().ToList());
+            RemoteFileServiceFactory.GetFileServiceStatus().ToList();
             Assert.IsFalse(ClientsProcess().HasExited);
 
             // No further restart once the test ends, so the ports are free for the next run.
