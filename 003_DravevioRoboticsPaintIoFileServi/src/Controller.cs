@@ -333,6 +333,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             // This callback instance receives the duplex notifications sent by the service.
             FileServiceCallback callback = new FileServiceCallback();
             _fileServiceClient = new FileServiceServiceClient(new InstanceContext(callback), binding, endpointAddress);
+            _fileServiceClient.Open();
         }
 
         /// <summary>
