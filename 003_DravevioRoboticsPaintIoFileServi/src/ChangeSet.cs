@@ -20,7 +20,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// </summary>
         public void AddFile(string path, Stream stream)
         {
-            byte[] data = new byte[stream.Length];
+            byte[] data;
             using (var memoryStream = new MemoryStream())
             {
                 stream.CopyTo(memoryStream);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -26,8 +27,9 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         int _setupStartCount;
         /// <summary>
         /// Keyed by the id the service assigned. The keys are sent to the service on every connect.
+        /// Callers and the keep-alive thread use it at the same time, so it is a concurrent one.
         /// </summary>
-        readonly Dictionary<int, RemoteFileServicesCounter> _fileServiceIds = new Dictionary<int, RemoteFileServicesCounter>();
+        readonly ConcurrentDictionary<int, RemoteFileServicesCounter> _fileServiceIds = new ConcurrentDictionary<int, RemoteFileServicesCounter>();
         private readonly string FILE_SERVICE_PATH;
         /// <summary>
         /// 10485760 bytes = 10 × 1024 × 1024, the largest message the file service client accepts.
@@ -202,9 +204,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         {
             _logger.LogInfo("RemoteFileServiceCreated {0}", remoteFileServiceId);
             // Several local objects can share one remote id; the counter holds all of them.
-            if (!_fileServiceIds.ContainsKey(remoteFileServiceId))
-                _fileServiceIds.Add(remoteFileServiceId, new RemoteFileServicesCounter(fileService));
-            else
+            if (!_fileServiceIds.TryAdd(remoteFileServiceId, new RemoteFileServicesCounter(fileService)))
                 _fileServiceIds[remoteFileServiceId].Add(fileService);
         }
 
@@ -222,7 +222,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                     // more.
                     if (remoteFileService.Count == 0)
                     {
-                        _fileServiceIds.Remove(remoteFileServiceId);
+                        _fileServiceIds.TryRemove(remoteFileServiceId, out _);
                         GetFileServiceFactoryClient().RemoveFileService(ProcessId, remoteFileServiceId);
                     }
                 }
@@ -317,6 +317,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             // An infinite receive timeout keeps an idle session from being closed between calls.
             distributeBinding.ReceiveTimeout = TimeSpan.MaxValue;
             EndpointAddress distributeEndpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8733/DistributionService");
+            if (_distributionServiceClient != null)
+                _distributionServiceClient.Abort();
             _distributionServiceClient = new DistributionServiceServiceClient(distributeBinding, distributeEndpointAddress);
         }
 
@@ -332,6 +334,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             EndpointAddress endpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8732/FileService");
             // This callback instance receives the duplex notifications sent by the service.
             FileServiceCallback callback = new FileServiceCallback();
+            if (_fileServiceClient != null)
+                _fileServiceClient.Abort();
             _fileServiceClient = new FileServiceServiceClient(new InstanceContext(callback), binding, endpointAddress);
             _fileServiceClient.Open();
         }
@@ -369,6 +373,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                 binding.SendTimeout = new TimeSpan(0, 0, 30);
                 binding.ReceiveTimeout = TimeSpan.MaxValue;
                 EndpointAddress endpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8731/FileServiceFactory");
+                if (_fileServiceFactoryClient != null)
+                    _fileServiceFactoryClient.Abort();
                 _fileServiceFactoryClient = new FileServiceFactoryClient(binding, endpointAddress);
             }
             catch (Exception ex)
@@ -380,9 +386,9 @@ namespace Dravevio.Robotics.Paint.Io.FileService
 
         #region BackgroundTasks
         /// <summary>
-        /// Restarts and reconnects. Each failed wait sleeps 1 s and retries. After eight failed
-        /// starts the counter is 8 and the next call throws. The counter resets only after a full
-        /// connect.
+        /// Restarts and reconnects. Each failed wait or connect sleeps 1 s and retries. After eight
+        /// failed starts the counter is 8 and the next call throws. The counter resets after a full
+        /// connect, and in the keep-alive loop after such a throw.
         /// </summary>
         private void SetupRemoteProcess()
         {
@@ -392,15 +398,14 @@ namespace Dravevio.Robotics.Paint.Io.FileService
 
             SetState(State.NeedRestart);
             StartServiceHost();
-            if (WaitForService() == false)
+            // Registers the known ids with the factory before the per-service clients are created.
+            if (WaitForService() == false || ConnectProcess() == false)
             {
                 Thread.Sleep(1000);
                 _setupStartCount++;
                 SetupRemoteProcess();
                 return;
             }
-            // Registers the known ids with the factory before the per-service clients are created.
-            ConnectProcess();
             SetupFileServiceClient();
             SetupDistributionServiceClient();
             SetupFileServiceFactoryClient();
@@ -416,7 +421,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         private void StartKeepAliveThread()
         {
             // Pings every second for the life of the process. A failed ping reconnects from this
-            // thread.
+            // thread; when the reconnect gives up, the next failed ping starts it again.
             var _ = Task.Factory.StartNew(() =>
             {
                 while (true)
@@ -427,7 +432,15 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                     }
                     catch (Exception ex)
                     {
-                        SetErrorStateAndReconnect(ex);
+                        try
+                        {
+                            SetErrorStateAndReconnect(ex);
+                        }
+                        catch (Exception reconnectException)
+                        {
+                            _logger.LogExceptionAsDebug(reconnectException);
+                            _setupStartCount = 0;
+                        }
                     }
                     Thread.Sleep(1000);
                 }

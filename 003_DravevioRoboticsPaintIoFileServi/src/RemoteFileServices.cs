@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using Dravevio.Robotics.Paint.Io.FileServiceShared;
 
@@ -264,8 +265,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
 
         public IEnumerable<RemoteFileSystemInfo> GetDir(string path, string searchPattern, SearchOption searchOption)
         {
-            // Top-directory searches are filtered by pattern. Recursive searches collect every
-            // entry without applying searchPattern.
+            // Searches are filtered by pattern. Recursive searches apply searchPattern to the entries
+            // of every directory they walk, and walk every subdirectory whatever its name.
             if (searchOption == SearchOption.TopDirectoryOnly)
                 return GetDir(path, searchPattern);
 
@@ -273,7 +274,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             //Recursive search 
             var allFoundIterables = new List<RemoteFileSystemInfo>();
             var getDirResults = GetDir(path, false);
-            allFoundIterables.AddRange(getDirResults);
+            allFoundIterables.AddRange(getDirResults.Where(x => string.IsNullOrEmpty(searchPattern) || searchPattern == "*.*" ||
+                PatternMatcher.StrictMatchPattern(searchPattern, x.Name)));
             // Recurses into each subdirectory, one remote call per directory. Names ending in "."
             // are skipped, which covers both . and .. and keeps the walk from looping.
             foreach (var getDirResult in getDirResults)
@@ -385,9 +387,9 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// <param name="userComment"></param>
         public void Put(string path, Stream stream, string userName = "", string userComment = "")
         {
-            // The whole stream is read into memory before sending. The stream is read from its
-            // current position, so a retry re-reads from wherever the first read left off.
-            var raw = new byte[stream.Length];
+            // The whole stream is read into memory before sending, from its current position. A
+            // retry sends the bytes already read.
+            byte[] raw;
             using (var memoryStream = new MemoryStream())
             {
                 stream.CopyTo(memoryStream);
@@ -405,12 +407,12 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             catch (TimeoutException x)
             {
                 WaitReady(x);
-                Put(path, stream, userName, userComment);
+                Put(path, new MemoryStream(raw), userName, userComment);
             }
             catch (CommunicationException x)
             {
                 WaitReady(x);
-                Put(path, stream, userName, userComment);
+                Put(path, new MemoryStream(raw), userName, userComment);
             }
         }
 

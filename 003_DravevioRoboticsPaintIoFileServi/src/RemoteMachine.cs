@@ -53,8 +53,9 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             _name = machine.Name;
             _fileServiceMc = new RemoteFileServices(machine.FileServiceMcId);
 
-            // The IPS service is created only for an id above zero; otherwise it stays null and
-            // any brush or IPS index call will throw NullReferenceException.
+            // The IPS service is created only for an id above zero; otherwise it stays null, the
+            // index listing holds the controller's files only, and any other brush or IPS index
+            // call will throw NullReferenceException.
             if (machine.FileServiceIpsId > 0)
             {
                 _fileServiceIps = new RemoteFileServices(machine.FileServiceIpsId);
@@ -103,8 +104,8 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// <param name="userComment">User comments for this action</param>
         public void Delete(SpecialFolderId folderId, string filename, string userName = "", string userComment = "")
         {
-            // Delete does not call CheckFileName, unlike GetFile and PutFile, so a filename
-            // containing separators is passed on as part of the path.
+            // Rejects names with separators, as GetFile and PutFile do, before the path is built.
+            CheckFileName(filename);
             string path = _specialFolderName[(int)folderId] + filename;
 
             // check what fileservice to use for this directory
@@ -191,11 +192,14 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                         rtn.Add(new RemoteFileSystemInfo(-1, "segments.ndx", string.Empty, DateTime.Now, false));
                     }
 
-                    // get everything from IPS
-                    var indexValuesFs = from x in _fileServiceIps.GetDir(path, getCachedVersion)
-                           select new RemoteFileSystemInfo(x.Size, x.Name, String.Empty, x.LastModified, x.IsDirectory);
+                    // get everything from IPS, when the machine has one
+                    if (_fileServiceIps != null)
+                    {
+                        var indexValuesFs = from x in _fileServiceIps.GetDir(path, getCachedVersion)
+                               select new RemoteFileSystemInfo(x.Size, x.Name, String.Empty, x.LastModified, x.IsDirectory);
 
-                    rtn.AddRange(indexValuesFs);
+                        rtn.AddRange(indexValuesFs);
+                    }
 
                     return rtn;
 
@@ -342,11 +346,11 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// <param name="name">The new name</param>
         public void UpdateName(string name)
         {
-            // The local name is changed before the remote call, so it stays changed even if the
+            // The local name is changed only after the remote call, so it stays as it was if the
             // call throws.
-            _name = name;
-
             Controller.Current.GetFileServiceFactoryClient().UpdateMachineName(_machineId, name);
+
+            _name = name;
         }
 
         /// <summary>

@@ -144,10 +144,16 @@ namespace FileServicesTest
             {
                 _remoteMachine1.Delete(SpecialFolderId.ProgramsFolder, fileToDelete, "", "");
                 Assert.IsFalse(_ftpServerHelper.FileExistsLocal(Path.Combine(programsFolder, fileToDelete)), "File is not deleted");
+
+                // A name with a folder part is refused, so nothing outside the folder is deleted.
+                _ftpServerHelper.CreateFileLocal(Path.Combine(aliasFolder, fileToDelete), "something");
+                Assert.ThrowsException<Exception>(() => _remoteMachine1.Delete(SpecialFolderId.ProgramsFolder, "../alias/" + fileToDelete, "", ""));
+                Assert.IsTrue(_ftpServerHelper.FileExistsLocal(Path.Combine(aliasFolder, fileToDelete)), "File outside the folder is deleted");
             }
             finally
             {
                 _ftpServerHelper.DeleteFileLocal(Path.Combine(programsFolder, fileToDelete));
+                _ftpServerHelper.DeleteFileLocal(Path.Combine(aliasFolder, fileToDelete));
             }
         }
        

@@ -134,6 +134,28 @@ namespace FileServicesTest
         }
 
         [TestMethod]
+        public void Create_ControllerWithoutIps_ListsItsOwnIndexFiles()
+        {
+            _ftpServerHelper.CreateDirectoryLocal("NoIps");
+            Directory.CreateDirectory(_ftpServerHelper.LocalFullPath("NoIps/mcdata"));
+            _ftpServerHelper.CreateFileLocal("NoIps/mcdata/cbsaddr.ndx", "index");
+            string ftpdmin = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "Resources", "ftpdmin.exe");
+            Process controller = Process.Start(new ProcessStartInfo(ftpdmin, "-ha 127.0.0.12 \"" + _ftpServerHelper.LocalFullPath("NoIps") + "\"") { UseShellExecute = false });
+            try
+            {
+                Thread.Sleep(1000);
+                RemoteMachine machine = RemoteMachineFactory.Create("127.0.0.12", "Machine12", User, Password);
+                Assert.IsNull(machine.FileServiceIps);
+                CollectionAssert.AreEqual(new[] { "cbsaddr.ndx" }, machine.GetDir(SpecialFolderId.IndexFiles).Select(x => x.Name).ToArray());
+            }
+            finally
+            {
+                controller.Kill();
+                _ftpServerHelper.DeleteDirectoryLocal("NoIps");
+            }
+        }
+
+        [TestMethod]
         public void PutChangeSet_GetDirByPatternAndCachedReads()
         {
             _ftpServerHelper.CreateDirectoryLocal("Rest");
@@ -149,7 +171,7 @@ namespace FileServicesTest
                 Assert.AreEqual("b", File.ReadAllText(_ftpServerHelper.LocalFullPath("Rest/b.txt")));
 
                 CollectionAssert.AreEqual(new[] { "a.mod" }, _remoteFs.GetDir("Rest", "*.MOD").Select(x => x.Name).ToArray());
-                CollectionAssert.AreEquivalent(new[] { "a.mod", "b.txt", "sub", "c.mod" },
+                CollectionAssert.AreEquivalent(new[] { "a.mod", "c.mod" },
                     _remoteFs.GetDir("Rest", "*.mod", SearchOption.AllDirectories).Select(x => x.Name).ToArray());
                 CollectionAssert.AreEquivalent(new[] { "a.mod", "b.txt", "sub" }, _remoteFs.GetDir("Rest", true).Select(x => x.Name).ToArray());
                 Assert.IsTrue(_remoteFs.FileExists("Rest/b.txt", true));
