@@ -229,16 +229,21 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 
 		internal void ConnectProcess(string processId, List<int> fileServiceIds)
 		{
-			RemoteProcess remoteProcess = _remoteClients.Where(p => p.ProcessId == processId).FirstOrDefault();
-			if (remoteProcess != null)
+			// The list is locked wherever it is read or changed: the timer drops clients from it
+			// while service calls add and look up clients.
+			lock (_remoteClients)
 			{
-				// A duplicate is only warned about; a second entry with the same id is still
-				// added.
-				Log.Msg(Log.Severity.W, "Controller:ConnectProcess", "processId {0} allready exist _remoteClients", processId);
+				RemoteProcess remoteProcess = _remoteClients.Where(p => p.ProcessId == processId).FirstOrDefault();
+				if (remoteProcess != null)
+				{
+					// A duplicate is only warned about; a second entry with the same id is still
+					// added.
+					Log.Msg(Log.Severity.W, "Controller:ConnectProcess", "processId {0} allready exist _remoteClients", processId);
+				}
+				Log.Msg(Log.Severity.I, "Controller:ConnectProcess", "Adding processId {0} to _remoteClients", processId);
+				remoteProcess = new RemoteProcess(processId);
+				_remoteClients.Add(remoteProcess);
 			}
-			Log.Msg(Log.Severity.I, "Controller:ConnectProcess", "Adding processId {0} to _remoteClients", processId);
-			remoteProcess = new RemoteProcess(processId);
-			_remoteClients.Add(remoteProcess);
 			ConnectFileServices(processId, fileServiceIds);
 		}
 
@@ -319,6 +324,9 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 		internal void KeepAlive(string processId)
 		{
 			var remoteProcess = GetProcess(processId);
+			// A client that was dropped is told so; it then connects again, which admits it anew.
+			if (remoteProcess == null)
+				throw new FaultException(string.Format("processId {0} is not connected", processId));
 			// Resetting the counter is what keeps the process from being dropped by the timer.
 			remoteProcess.ClearRemoteProcessCount();
 		}
@@ -359,17 +367,20 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 		private void CheckNeedToKeepProcessAlive(Object state)
 		{
 			// Walking backwards keeps indexes valid while entries are removed.
-			for (int i = _remoteClients.Count - 1; i >= 0; i--)
+			lock (_remoteClients)
 			{
-				var remoteProcess = _remoteClients[i];
-				if (remoteProcess.RemoteProcessCounter > 5)
+				for (int i = _remoteClients.Count - 1; i >= 0; i--)
 				{
-					_remoteClients.Remove(remoteProcess);
-					RemoveFileServiceEvents(remoteProcess);
-					Log.Msg(Log.Severity.I, "CheckNeedToKeepProcessAlive", "removing processId {0} to _remoteClients", remoteProcess.ProcessId);
+					var remoteProcess = _remoteClients[i];
+					if (remoteProcess.RemoteProcessCounter > 5)
+					{
+						_remoteClients.Remove(remoteProcess);
+						RemoveFileServiceEvents(remoteProcess);
+						Log.Msg(Log.Severity.I, "CheckNeedToKeepProcessAlive", "removing processId {0} to _remoteClients", remoteProcess.ProcessId);
+					}
+					// A removed entry is still incremented, but it is no longer in the list.
+					remoteProcess.IncrementRemoteProcessCounter();
 				}
-				// A removed entry is still incremented, but it is no longer in the list.
-				remoteProcess.IncrementRemoteProcessCounter();
 			}
 			// Zero clients ends the whole service, including right after startup if nobody
 			// connects within the first timer ticks; with a debugger attached the process stays
@@ -405,7 +416,10 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 
 		private RemoteProcess GetProcess(string processId)
 		{
-			return _remoteClients.Where(x => x.ProcessId == processId).FirstOrDefault();
+			lock (_remoteClients)
+			{
+				return _remoteClients.Where(x => x.ProcessId == processId).FirstOrDefault();
+			}
 		}
 
 		private void RemoveFileServiceEvents(RemoteProcess process)

@@ -43,8 +43,8 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 
     /// <summary>
     /// Runs from the constructor. A missing file gives an empty layout. After a failure whose inner
-    /// exception is an XmlException, the layout is reset to empty. Other failures are only logged,
-    /// and the layout may then stay null.
+    /// exception is an XmlException, the layout is reset to empty. Other failures are logged, and
+    /// one that leaves no layout is thrown on, so the constructor fails.
     /// </summary>
     private void Load()
     {
@@ -71,6 +71,8 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
           _plantStructureSetupInfo = new PlantStructureSetupInfo();
         }
         Log.Exception(ex);
+        if (_plantStructureSetupInfo == null)
+          throw;
       }
     }
 
@@ -183,22 +185,26 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 
     /// <summary>
     /// Creates the wrapper on first use, then records the client. The same id can be shared by
-    /// several clients.
+    /// several clients. Both happen under the layout lock, so clients connecting at once share one
+    /// wrapper, and a disconnect cannot drop it in between.
     /// </summary>
     internal void ConnectFileService(string processId, int fileServiceId)
     {
-      var fileServiceAdapter = GetFileServiceWrapperById(fileServiceId);
-      if (fileServiceAdapter == null)
+      lock (_plantStructureSetupInfo)
       {
-        var info = _plantStructureSetupInfo.FindFileServiceInfo(fileServiceId);
-        fileServiceAdapter = CreateFileServiceWrapper(info);
-      }
+        var fileServiceAdapter = GetFileServiceWrapperById(fileServiceId);
+        if (fileServiceAdapter == null)
+        {
+          var info = _plantStructureSetupInfo.FindFileServiceInfo(fileServiceId);
+          fileServiceAdapter = CreateFileServiceWrapper(info);
+        }
 
-      if (fileServiceAdapter == null)
-      {
-        throw new NullReferenceException("Could not create fileServiceAdapter, check FileServiceProcess log");
+        if (fileServiceAdapter == null)
+        {
+          throw new NullReferenceException("Could not create fileServiceAdapter, check FileServiceProcess log");
+        }
+        fileServiceAdapter.AddActiveProcess(processId);
       }
-      fileServiceAdapter.AddActiveProcess(processId);
     }
 
 
@@ -250,8 +256,11 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
     internal MachineInfo CreateMachine(string ip, string machineName, int fileServiceIdMc, int fileServiceIdIps)
     {
       var machineInfo = new MachineInfo(ip, machineName, fileServiceIdMc, fileServiceIdIps);
-      _plantStructureSetupInfo.MachineInfos.Add(machineInfo);
-      Save();
+      lock (_plantStructureSetupInfo)
+      {
+        _plantStructureSetupInfo.MachineInfos.Add(machineInfo);
+        Save();
+      }
       return machineInfo;
     }
     
@@ -310,10 +319,9 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
       var fileServiceWrapper = GetFileServiceWrapperById(fileServiceId);
       if (fileServiceWrapper == null) throw new Exception("Could not find fileServiceWrapper");
 
-      fileServiceWrapper.RemoveActiveProcess(processId);
-      
       lock (_plantStructureSetupInfo)
       {                
+        fileServiceWrapper.RemoveActiveProcess(processId);
         if (!fileServiceWrapper.HaveActiveProcesses())
         {
           fileServiceWrapper.Dispose();

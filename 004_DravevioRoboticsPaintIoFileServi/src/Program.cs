@@ -91,6 +91,8 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
         // Allow time for logging to finish, so that log file doesn't get locked for some time after service stop.
         System.Threading.Thread.Sleep(100);
       }
+      // Keeps the mutex alive to the end, so the single-instance guard holds while the service runs.
+      GC.KeepAlive(mutex);
     }
   }
 }

@@ -126,8 +126,6 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileSystem.FTP
 
         public override void Put(string path, Stream stream, string userName, string userComment)
         {
-            if (stream.CanSeek)
-                stream.Seek(0, SeekOrigin.Begin);
             MemoryStream data = new MemoryStream();
             stream.CopyTo(data);
             Run(path, WebRequestMethods.Ftp.UploadFile, true, request =>

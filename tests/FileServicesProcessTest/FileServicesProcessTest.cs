@@ -53,6 +53,16 @@ namespace FileServicesProcessTest
                         return false;
                     }
                 }, 20000));
+                // A keep-alive from a client the process does not hold is refused by name.
+                try
+                {
+                    factory.CreateChannel().KeepAlive("test");
+                    Assert.Fail("KeepAlive of an unknown client passed");
+                }
+                catch (FaultException e)
+                {
+                    Assert.AreEqual("processId test is not connected", e.Message);
+                }
                 factory.Abort();
                 Assert.IsTrue(Listening(8732) && Listening(8733));
 

@@ -12,14 +12,21 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
     /// FaultException carrying only its message, so clients get a fault rather than an unhandled
     /// service exception.
     /// </summary>
-    public class FileServiceFactory : IFileServiceFactory
+    public class FileServiceFactory : IFileServiceFactory, IDisposable
     {
+        private readonly Controller _controller;
 
         public FileServiceFactory()
         {
-            // Subscribes to the shared controller on every construction. The handler is empty and
-            // is never unsubscribed, so each instance stays referenced by Controller.Current.
-            Controller.Current.StateChanged += new EventHandler(Current_StateChanged);
+            // Subscribes to the shared controller on every construction. The handler is empty;
+            // Dispose unsubscribes it from that controller when WCF releases the instance.
+            _controller = Controller.Current;
+            _controller.StateChanged += new EventHandler(Current_StateChanged);
+        }
+
+        public void Dispose()
+        {
+            _controller.StateChanged -= new EventHandler(Current_StateChanged);
         }
 
         public FileServiceState CheckConnectionStateOnIp(string ip, string userName, string password)

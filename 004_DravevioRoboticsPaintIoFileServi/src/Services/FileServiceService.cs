@@ -21,7 +21,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
             {
                 try
                 {
-                    fileService.CreateDirectory(path, String.Empty, String.Empty);
+                    fileService.CreateDirectory(path, userName, userComment);
                 }
                 catch (Exception ex)
                 {
@@ -43,7 +43,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
             {
                 try
                 {
-                    fileService.DeleteDirectory(path, String.Empty, String.Empty);
+                    fileService.DeleteDirectory(path, userName, userComment);
                 }
                 catch (DirectoryNotFoundException ex)
                 {
@@ -69,7 +69,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
             {
                 try
                 {
-                    fileService.DeleteFile(path, String.Empty, String.Empty);
+                    fileService.DeleteFile(path, userName, userComment);
                 }
                 catch (DirectoryNotFoundException ex)
                 {
@@ -293,6 +293,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
                     using (var memoryStream = new MemoryStream())
                     {
                         memoryStream.Write(putObject.Data, 0, putObject.Data.Length);
+                        memoryStream.Position = 0;
                         fileService.Put(putObject.Path, memoryStream, putObject.UserName, putObject.UserComment);
                     }
                 }
@@ -321,6 +322,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
                         using (var memoryStream = new MemoryStream())
                         {
                             memoryStream.Write(putObject.Data, 0, putObject.Data.Length);
+                            memoryStream.Position = 0;
                             fileService.Put(putObject.Path, memoryStream, putObject.UserName, putObject.UserComment);
                         }
                     }
@@ -364,7 +366,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
             {
                 try
                 {
-                    fileService.Rename(oldPath, newPath, String.Empty, String.Empty);
+                    fileService.Rename(oldPath, newPath, userName, userComment);
                 }
                 catch (FileNotFoundException ex)
                 {
@@ -390,7 +392,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Services
             {
                 try
                 {
-                    fileService.RenameDir(oldPath, newPath, String.Empty, String.Empty);
+                    fileService.RenameDir(oldPath, newPath, userName, userComment);
                 }
                 catch (DirectoryNotFoundException ex)
                 {
