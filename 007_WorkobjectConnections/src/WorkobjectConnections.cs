@@ -45,17 +45,17 @@ namespace WorkobjectConnections
                                 // The first path segment is looked up among the station's
                                 // top-level components; any later segments are resolved below it.
                                 GraphicComponent gcomp = Helper.GetGcFromStation(names[0], station.GraphicComponents.ToList());
-                                // This exits the whole update, not just this entry, so the
-                                // remaining mappings are skipped once a top-level name is missing.
+                                // A missing top-level name skips this entry only; the remaining
+                                // mappings are still applied.
                                 if (gcomp == null)
-                                    return;
+                                    continue;
                                 // The path is handed over whole, so its first segment is searched
                                 // again among the children of the top-level component.
                                 SmartComponent connNode = (names.Count == 1 ? gcomp : Helper.GetScFromStation(names, gcomp.ChildInstances.ToList())) as SmartComponent;
-                                if (connNode != null)
+                                // A component without the listed property is skipped like a
+                                // missing one.
+                                if (connNode != null && connNode.Properties.Contains(scInfo.Property))
                                 {
-                                    // Throws if the property is absent, and the catch below then
-                                    // drops every mapping not yet applied.
                                     connNode.Properties[scInfo.Property].Value = wobj;
                                 }
                             }
@@ -90,12 +90,12 @@ namespace WorkobjectConnections
                     {
                         List<string> names = scInfo.Name.Split(new char[] { '/' }).ToList();
                         GraphicComponent gcomp = Helper.GetGcFromStation(names[0], station.GraphicComponents.ToList());
-                        // As when linking, one missing top-level component stops the clearing of
-                        // the rest.
+                        // As when linking, a missing top-level component or property skips that
+                        // entry only, and the rest are still cleared.
                         if (gcomp == null)
-                            return;
+                            continue;
                         SmartComponent connNode = (names.Count == 1 ? gcomp : Helper.GetScFromStation(names, gcomp.ChildInstances.ToList())) as SmartComponent;
-                        if (connNode != null)
+                        if (connNode != null && connNode.Properties.Contains(scInfo.Property))
                         {
                             connNode.Properties[scInfo.Property].Value = null;
                         }

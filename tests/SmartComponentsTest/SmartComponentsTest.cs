@@ -136,10 +136,12 @@ namespace SmartComponentsTest
         {
             string folder = Path.Combine(_controller.SystemPath, "HOME", "Paint");
             Directory.CreateDirectory(folder);
+            // A component missing from the station is skipped, and the entries after it still count.
             File.WriteAllText(Path.Combine(folder, "SC_Workobject_Mapping.xml"),
-                "<Programs><Program Name='Door' Number='1'><WorkObject Name='WOBJDOOR' Module='paintmodule'>" +
+                "<Programs><Program Name='Door' Number='1'><WorkObject Name='WOBJDOOR' Module='paintmodule'><SmartComponent Name='Missing' Property='Wobj'/>" +
                 "<SmartComponent Name='Conveyor' Property='Wobj'/><SmartComponent Name='Conveyor/Tracker' Property='Wobj'/></WorkObject></Program>" +
-                "<Program Name='Clear' Number='-1'><WorkObject Name='x' Module='y'><SmartComponent Name='Conveyor/Tracker' Property='Wobj'/></WorkObject></Program></Programs>");
+                "<Program Name='Clear' Number='-1'><WorkObject Name='x' Module='y'><SmartComponent Name='Missing' Property='Wobj'/>" +
+                "<SmartComponent Name='Conveyor/Tracker' Property='Wobj'/></WorkObject></Program></Programs>");
             SmartComponent conveyor = new SmartComponent { Name = "Conveyor" };
             SmartComponent tracker = new SmartComponent { Name = "Tracker" };
             foreach (SmartComponent target in new[] { conveyor, tracker })
