@@ -63,14 +63,14 @@ namespace SC_SprayFan
                             {
                                 // A row with more than one field is read as width, length, height;
                                 // the third field has any trailing carriage return cut off. A row
-                                // with exactly two fields throws here, and the catch below keeps
-                                // the values read so far.
+                                // with exactly two fields keeps the default height.
                                 if (element.Count > 1)
                                 {
                                     //takes half of the value
                                     radX = Convert.ToDouble(element[0]) / 2;
                                     radY = Convert.ToDouble(element[1]) / 2;
-                                    height = Convert.ToDouble(element[2].Split('\r')[0]);
+                                    if (element.Count > 2)
+                                        height = Convert.ToDouble(element[2].Split('\r')[0]);
                                     // The colour is looked up by the brush number itself, not by
                                     // the row index.
                                     clr = data.ColorCollection[Convert.ToInt32(changedSignal.Value)];
@@ -209,9 +209,8 @@ namespace SC_SprayFan
 
                 if (sprayFanDoc != null)
                 {
-                    string path = Path.Combine(tempPath,sprayFan);
-                    // If a file with this name already exists in the temp folder, that file is
-                    // read instead of the station document, and it is still deleted afterwards.
+                    // A fresh name in the temp folder, so no file already there is read or deleted.
+                    string path = Path.Combine(tempPath,Path.GetRandomFileName());
                     if(!File.Exists(path))
                     File.WriteAllBytes(path, sprayFanDoc.GetData());
                     string[] lines = File.ReadAllText(path).Split('\n');
