@@ -166,10 +166,12 @@ namespace FileServicesTest
         [TestMethod]
         public void GetFile_FileLoaded()
         {
-            var stream = new StreamReader(_remoteFs1.GetFile(testFile, false));
-            Assert.IsNotNull(stream,"GetFile failed");
-            var content = stream.ReadToEnd();
-            Assert.AreEqual(testFileText,content, "Text are not as expected");
+            using (var stream = new StreamReader(_remoteFs1.GetFile(testFile, false)))
+            {
+                Assert.IsNotNull(stream,"GetFile failed");
+                var content = stream.ReadToEnd();
+                Assert.AreEqual(testFileText,content, "Text are not as expected");
+            }
         }
 
         [TestMethod]

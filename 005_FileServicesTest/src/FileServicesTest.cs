@@ -15,6 +15,7 @@ namespace FileServicesTest
     public class FileServicesTest
     {
         private static ServiceHoster _hoster;
+        private static Task _hosting;
         private static FtpServerHelper _ftpServerHelper;
 
         public static FtpServerHelper FtpServerHelper
@@ -35,8 +36,9 @@ namespace FileServicesTest
             Dravevio.Robotics.Paint.Io.FileServicesProcess.Properties.Settings.Default["PathToLogFiles"] = Path.Combine(folder, "log");
             _hoster = new ServiceHoster();
             // The service is started on a background task, so AssemblyInit returns before
-            // StartService finishes and tests may begin while the service is still coming up.
-            Task.Factory.StartNew(() =>
+            // StartService finishes and tests may begin while the service is still coming up. A
+            // start that failed is reported at cleanup.
+            _hosting = Task.Factory.StartNew(() =>
             {
                 _hoster.StartService();
                 Console.WriteLine();
@@ -53,6 +55,8 @@ namespace FileServicesTest
              _ftpServerHelper.Stop();
              _ftpServerHelper = null;
              _hoster.Stop();
+             if (_hosting.IsFaulted)
+                 throw _hosting.Exception;
          }
 
     }

@@ -43,6 +43,7 @@ namespace FileServicesTest
             foreach (Process fProcess in aliveFtpServers)
             {
                 fProcess.Kill();
+                fProcess.Dispose();
             }
 
             localFolder = Path.Combine("Test", "ip" + localIp);
@@ -117,21 +118,26 @@ namespace FileServicesTest
 
         /// <summary>
         /// Asks the server to close its main window and waits 100 ms for it to exit. If it is still
-        /// running after that, it is killed.
+        /// running after that, it is killed. A server that has already exited is only released.
         /// </summary>
         public void Stop()
         {
             if (_ftpServer != null)
             {
-                // GetProcessById throws if the process has already exited, so Stop called after
-                // the server dies raises an exception instead of doing nothing.
-                Process liveFtpDaemon = Process.GetProcessById(_ftpServer.Id);
-                liveFtpDaemon.CloseMainWindow();
-                liveFtpDaemon.WaitForExit(100);
+                if (!(_ftpServer.HasExited))
+                {
+                    using (Process liveFtpDaemon = Process.GetProcessById(_ftpServer.Id))
+                    {
+                        liveFtpDaemon.CloseMainWindow();
+                        liveFtpDaemon.WaitForExit(100);
+                    }
+                }
                 if (!(_ftpServer.HasExited))
                 {
                     _ftpServer.Kill();
                 }
+                _ftpServer.Dispose();
+                _ftpServer = null;
             }
         }
 

@@ -53,8 +53,10 @@ namespace FileServicesTest
             // ipsdata/node1/test.txt, so the passing assert relies on the remote service rooting
             // at that folder.
             Assert.IsTrue(_remoteFs1.FileExists(testFile));
-            var filecontent = new StreamReader(_remoteFs1.GetFile("test.txt")).ReadToEnd();
-            Assert.AreEqual(testFileText, filecontent);
+            using (var reader = new StreamReader(_remoteFs1.GetFile("test.txt")))
+            {
+                Assert.AreEqual(testFileText, reader.ReadToEnd());
+            }
         }
 
         private static void MakeDefaultFileStructure()
