@@ -137,7 +137,6 @@ namespace FileServicesTest
                     _ftpServer.Kill();
                 }
                 _ftpServer.Dispose();
-                _ftpServer = null;
             }
         }
 
