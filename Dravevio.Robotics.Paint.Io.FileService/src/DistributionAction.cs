@@ -12,9 +12,5 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         Copy,
         Mirror,
         Origin,
-        // Other names of the same actions.
-        Transfer = Copy,
-        InstallAndRestart = Mirror,
-        MarkDirty = Origin
     }
 }

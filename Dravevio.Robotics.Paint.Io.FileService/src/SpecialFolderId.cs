@@ -9,18 +9,6 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         AliasFiles,
         ColorChangeFiles,
         BrushFiles,
-        IndexFiles,
-        // Other names of the same folders, and an id outside them.
-        ProgramsFolder = ProgramFiles,
-        AliasFolder = AliasFiles,
-        ColorChangeFolder = ColorChangeFiles,
-        BrushFolder = BrushFiles,
-        IndexFileFolder = IndexFiles,
-        ApplicationTrustLevelNone = ProgramFiles,
-        PaintableObjectLibrary = AliasFiles,
-        RapidRunnable = ColorChangeFiles,
-        PaintableFunctionObjects = BrushFiles,
-        Temp = IndexFiles,
-        ProductRobotSpecifications
+        IndexFiles
     }
 }

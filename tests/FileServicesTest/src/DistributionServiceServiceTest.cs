@@ -53,28 +53,28 @@ namespace FileServicesTest
         [TestMethod()]
         public void GetDistributionSet_WithoutFileName_R1_BrushFiles()
         {
-            // Brush table files are looked up in the PaintableFunctionObjects folder.
+            // Brush table files are looked up in the BrushFiles folder.
             string filename = "Table1.bt";
-            // The requesting machine always comes first in the list with MarkDirty, since it
-            // already holds the file; the other controllers follow and get Transfer.
-            DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.PaintableFunctionObjects).Get(filename);
+            // The requesting machine always comes first in the list with Origin, since it
+            // already holds the file; the other controllers follow and get Copy.
+            DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.BrushFiles).Get(filename);
             Assert.IsNotNull(actual, "Distribution set not found");
             // MSTest takes the expected value first; the arguments are swapped here, which changes
             // only the failure message, not the outcome.
             Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
             Assert.AreEqual(actual.DistributionList[0].MachineId, R1, "MachineId is wrong");
-            Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+            Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
             // Only this test and CheckDirectConnectionIsExposed check DirectConnection; the other
             // tests check only machine ids and actions.
             Assert.IsTrue(actual.DistributionList[0].DirectConnection);
             Assert.AreEqual(actual.DistributionList[1].MachineId, R2, "MachineId is wrong");
-            Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+            Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
             Assert.IsTrue(actual.DistributionList[1].DirectConnection);
             Assert.AreEqual(actual.DistributionList[2].MachineId, R3, "MachineId is wrong");
-            Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Transfer, "Action is wrong");
+            Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Copy, "Action is wrong");
             Assert.IsTrue(actual.DistributionList[2].DirectConnection);
             Assert.AreEqual(actual.DistributionList[3].MachineId, R4, "MachineId is wrong");
-            Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Transfer, "Action is wrong");
+            Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Copy, "Action is wrong");
             // R4 is the only controller in this set that R1 does not reach directly; its transfer
             // goes by way of another controller.
             Assert.IsFalse(actual.DistributionList[3].DirectConnection);
@@ -87,7 +87,7 @@ namespace FileServicesTest
         public void CheckDirectConnectionIsExposed()
         {
             string filename = "Table1.bt";
-            DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R2, SpecialFolderId.PaintableFunctionObjects).Get(filename);
+            DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R2, SpecialFolderId.BrushFiles).Get(filename);
             Assert.IsNotNull(actual, "Distribution set not found");
             Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
             Assert.IsTrue(actual.DistributionList[0].DirectConnection);
@@ -105,22 +105,22 @@ namespace FileServicesTest
 		[TestMethod()]
 		public void GetDistributionSet_WithoutFileName_R1_ProgramFiles()
 		{
-			// Program modules are looked up in the ApplicationTrustLevelNone folder.
+			// Program modules are looked up in the ProgramFiles folder.
 			string filename = "m1.mod";
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.ApplicationTrustLevelNone).Get(filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.ProgramFiles).Get(filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R1, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[2].MachineId, R3, "MachineId is wrong");
 			// Program files differ from brush files only in the last two entries: R3 and R4 get
-			// InstallAndRestart instead of Transfer, so the module is loaded there and the
-			// controller restarted rather than just copied.
-			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.InstallAndRestart, "Action is wrong");
+			// Mirror instead of Copy, so they receive the module mirrored rather than just
+			// copied.
+			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Mirror, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[3].MachineId, R4, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.InstallAndRestart, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Mirror, "Action is wrong");
 		}
 
 		/// <summary>
@@ -129,17 +129,17 @@ namespace FileServicesTest
 		[TestMethod()]
 		public void GetDistributionSet_WithoutFileName_R1_ColorChangeFiles()
 		{
-			// Colour-change modules are looked up in the RapidRunnable folder.
+			// Colour-change modules are looked up in the ColorChangeFiles folder.
 			string filename = "c1g1fill.mod";
 			// Colour-change files are checked only for the first two entries, R1 and R2; the test
 			// asserts nothing about R3 and R4 for this folder.
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.RapidRunnable).Get(filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.ColorChangeFiles).Get(filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R1, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 		}
 
 		/// <summary>
@@ -152,17 +152,17 @@ namespace FileServicesTest
 			// GetDistributionSet with a file name must give the same result as
 			// GetDistributionFolderSet followed by Get for that file; here R2 comes first and R1
 			// second.
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R2, SpecialFolderId.PaintableFunctionObjects, filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R2, SpecialFolderId.BrushFiles, filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R1, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[2].MachineId, R3, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[3].MachineId, R4, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Copy, "Action is wrong");
 		}
 
 		/// <summary>
@@ -172,17 +172,17 @@ namespace FileServicesTest
 		public void GetDistributionSet_WithFileName_R2_ProgramFiles()
 		{
 			string filename = "m1.mod";
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R2, SpecialFolderId.ApplicationTrustLevelNone, filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R2, SpecialFolderId.ProgramFiles, filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R1, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[2].MachineId, R3, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.InstallAndRestart, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Mirror, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[3].MachineId, R4, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.InstallAndRestart, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Mirror, "Action is wrong");
 		}
 
 		/// <summary>
@@ -194,13 +194,13 @@ namespace FileServicesTest
 			string filename = "c1g1fill.mod";
 			// Asked from R2, only R1 is expected to receive the colour-change file, matching the
 			// R1 case with the two roles swapped.
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R2, SpecialFolderId.RapidRunnable, filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R2, SpecialFolderId.ColorChangeFiles, filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R1, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 		}
 
 		/// <summary>
@@ -212,17 +212,17 @@ namespace FileServicesTest
 			string filename = "Table1.bt";
 			// From R3 the order becomes R3, R4, R1, R2, so the controller paired with the
 			// requester is listed right after it, before the others.
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R3, SpecialFolderId.PaintableFunctionObjects, filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R3, SpecialFolderId.BrushFiles, filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R3, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R4, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[2].MachineId, R1, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[3].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Copy, "Action is wrong");
 		}
 
 		/// <summary>
@@ -232,19 +232,19 @@ namespace FileServicesTest
 		public void GetDistributionSet_WithFileName_R3_ProgramFiles()
 		{
 			string filename = "m1.mod";
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R3, SpecialFolderId.ApplicationTrustLevelNone, filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R3, SpecialFolderId.ProgramFiles, filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R3, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R4, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[2].MachineId, R1, "MachineId is wrong");
-			// As on the other controllers, the program module is installed with a restart on the
-			// two controllers outside the requester's pair, here R1 and R2.
-			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.InstallAndRestart, "Action is wrong");
+			// As from the other controllers, the program module is mirrored for the two
+			// controllers outside the requester's pair, here R1 and R2.
+			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Mirror, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[3].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.InstallAndRestart, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Mirror, "Action is wrong");
 		}
 
 		/// <summary>
@@ -255,17 +255,17 @@ namespace FileServicesTest
 		{
 			string filename = "Table1.bt";
 			// From R4 the order is R4, R3, R1, R2: the pair partner R3 comes before R1 and R2.
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R4, SpecialFolderId.PaintableFunctionObjects, filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R4, SpecialFolderId.BrushFiles, filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R4, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R3, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[2].MachineId, R1, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[3].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Copy, "Action is wrong");
 		}
 
 		/// <summary>
@@ -276,24 +276,24 @@ namespace FileServicesTest
 		{
 			// The R4 program case must match the R3 case with the roles of R3 and R4 swapped.
 			string filename = "m1.mod";
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R4, SpecialFolderId.ApplicationTrustLevelNone, filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R4, SpecialFolderId.ProgramFiles, filename);
 			Assert.IsNotNull(actual, "Distribution set not found");
 			Assert.AreEqual(actual.OriginalFile, filename, "Original file name is wrong");
 			Assert.AreEqual(actual.DistributionList[0].MachineId, R4, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.MarkDirty, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[0].Action, DistributionAction.Origin, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[1].MachineId, R3, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Transfer, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[1].Action, DistributionAction.Copy, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[2].MachineId, R1, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.InstallAndRestart, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[2].Action, DistributionAction.Mirror, "Action is wrong");
 			Assert.AreEqual(actual.DistributionList[3].MachineId, R2, "MachineId is wrong");
-			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.InstallAndRestart, "Action is wrong");
+			Assert.AreEqual(actual.DistributionList[3].Action, DistributionAction.Mirror, "Action is wrong");
 		}
 
 		[TestMethod]
 		public void GetDistributionSet_Failed_WhenUnknownMachineId()
 		{
 			/* Try to retrieve distribution set from unknown machine id, fails.. */
-            var actual = RemoteDistributionServices.Current.GetDistributionFolderSet("NotUsedId", SpecialFolderId.PaintableFunctionObjects);
+            var actual = RemoteDistributionServices.Current.GetDistributionFolderSet("NotUsedId", SpecialFolderId.BrushFiles);
 			// An unknown machine id gives null rather than an exception, so callers must check for
 			// null before calling Get on the folder set.
 			Assert.IsNull(actual, "Distribution set should return null");
@@ -303,7 +303,7 @@ namespace FileServicesTest
 		public void GetDistributionSet_Failed_WhenNoRulesForSpecifiedFolder()
 		{
             /* Try to retrieve distribution set from machine id, with no rules for the folder, returns null */
-            var actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.PaintableObjectLibrary);
+            var actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.AliasFiles);
 			// A supported folder with no distribution rules also gives null, not an empty set.
 			Assert.IsNull(actual, "Distribution set should return null");
 		}
@@ -314,9 +314,9 @@ namespace FileServicesTest
 			/* Try to retrieve distribution set with not specified file, fails */
 
 			string filename = "segments.ndx";
-            // A file with no matching rule in the Temp folder gives null from the single-call form
+            // A file with no matching rule in the IndexFiles folder gives null from the single-call form
             // as well.
-            DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R2, SpecialFolderId.Temp, filename);
+            DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R2, SpecialFolderId.IndexFiles, filename);
 			Assert.IsNull(actual, "Distribution set should return null");
 		}
 
@@ -328,7 +328,7 @@ namespace FileServicesTest
 			string filename = "A1Brush.cache";
             // A file excluded by the folder rules makes Get return null even though the folder set
             // itself exists.
-            DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.PaintableFunctionObjects).Get(filename);
+            DistributionSet actual = RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.BrushFiles).Get(filename);
 			Assert.IsNull(actual, "Distribution set should return null");
 		}
 
@@ -340,7 +340,7 @@ namespace FileServicesTest
 			string filename = "main12.mod";
 			// An excluded file is also refused by the single-call form, even in a folder where
 			// other module files such as m1.mod are distributed.
-			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R1, SpecialFolderId.ApplicationTrustLevelNone, filename);
+			DistributionSet actual = RemoteDistributionServices.Current.GetDistributionSet(R1, SpecialFolderId.ProgramFiles, filename);
 			Assert.IsNull(actual, "Distribution set should return null");
 		}
 
@@ -348,8 +348,8 @@ namespace FileServicesTest
 		public void GetDistributionSet_WithFileName_Failed_WhenFileExcludedByLaterRule()
 		{
 			// The third index rule excludes *.bak for R1, after a second rule without R1.
-			Assert.IsNotNull(RemoteDistributionServices.Current.GetDistributionSet(R1, SpecialFolderId.Temp, "hood.ndx"), "Distribution set should be found");
-			Assert.IsNull(RemoteDistributionServices.Current.GetDistributionSet(R1, SpecialFolderId.Temp, "hood.bak"), "Distribution set should return null");
+			Assert.IsNotNull(RemoteDistributionServices.Current.GetDistributionSet(R1, SpecialFolderId.IndexFiles, "hood.ndx"), "Distribution set should be found");
+			Assert.IsNull(RemoteDistributionServices.Current.GetDistributionSet(R1, SpecialFolderId.IndexFiles, "hood.bak"), "Distribution set should return null");
 		}
 
 		/// <summary>
@@ -361,7 +361,7 @@ namespace FileServicesTest
 		public void GetDistributionSet_Failed_WhenNotSupportedFolder()
 		{
 			/* Try to retrieve distribution set with filename and machine id with a non-supported folder, the case is that this will not exists in rapid..*/
-            RemoteDistributionServices.Current.GetDistributionFolderSet(R1, SpecialFolderId.ProductRobotSpecifications);
+            RemoteDistributionServices.Current.GetDistributionFolderSet(R1, (SpecialFolderId)5);
 		}
  
 		#endregion

@@ -78,7 +78,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetDir_ProgramsFile()
         {
-            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.ProgramsFolder, false);
+            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.ProgramFiles, false);
             bool file1Found = false;
             foreach (RemoteFileSystemInfo remoteFile in list)
             {
@@ -95,7 +95,7 @@ namespace FileServicesTest
         {
             // The expected text was written as ASCII, and StreamReader decodes as UTF-8 by
             // default. The two agree only because the seeded text is pure ASCII.
-            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.ProgramsFolder, programFile1, false);
+            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.ProgramFiles, programFile1, false);
             StreamReader reader = new StreamReader(resultStream);
             Assert.IsNotNull(reader, "GetFile failed");
             string receivedText = reader.ReadToEnd();
@@ -117,7 +117,7 @@ namespace FileServicesTest
             streamToPut.Seek(0, SeekOrigin.Begin);
             try
             {
-                _remoteMachine1.PutFile(SpecialFolderId.ProgramsFolder, putFileName, streamToPut, "", "");
+                _remoteMachine1.PutFile(SpecialFolderId.ProgramFiles, putFileName, streamToPut, "", "");
                 Byte[] bytes = System.IO.File.ReadAllBytes(_ftpServerHelper.LocalFullPath(Path.Combine(programsFolder, putFileName)));
                 Assert.IsNotNull(bytes, "ReadAllBytes failed");
                 // Encoding.Default is the system ANSI code page. It matches the UTF-8 bytes
@@ -142,12 +142,12 @@ namespace FileServicesTest
             _ftpServerHelper.CreateFileLocal(Path.Combine(programsFolder, fileToDelete), "something");
             try
             {
-                _remoteMachine1.Delete(SpecialFolderId.ProgramsFolder, fileToDelete, "", "");
+                _remoteMachine1.Delete(SpecialFolderId.ProgramFiles, fileToDelete, "", "");
                 Assert.IsFalse(_ftpServerHelper.FileExistsLocal(Path.Combine(programsFolder, fileToDelete)), "File is not deleted");
 
                 // A name with a folder part is refused, so nothing outside the folder is deleted.
                 _ftpServerHelper.CreateFileLocal(Path.Combine(aliasFolder, fileToDelete), "something");
-                Assert.ThrowsException<Exception>(() => _remoteMachine1.Delete(SpecialFolderId.ProgramsFolder, "../alias/" + fileToDelete, "", ""));
+                Assert.ThrowsException<Exception>(() => _remoteMachine1.Delete(SpecialFolderId.ProgramFiles, "../alias/" + fileToDelete, "", ""));
                 Assert.IsTrue(_ftpServerHelper.FileExistsLocal(Path.Combine(aliasFolder, fileToDelete)), "File outside the folder is deleted");
             }
             finally
@@ -163,7 +163,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetDir_AliasFile()
         {
-            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.AliasFolder, false);
+            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.AliasFiles, false);
             bool file1Found = false;
             foreach (RemoteFileSystemInfo remoteFile in list)
             {
@@ -178,7 +178,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetFile_AliasFile()
         {
-            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.AliasFolder, aliasFile1, false);
+            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.AliasFiles, aliasFile1, false);
             StreamReader reader = new StreamReader(resultStream);
             Assert.IsNotNull(reader, "GetFile failed");
             string receivedText = reader.ReadToEnd();
@@ -198,7 +198,7 @@ namespace FileServicesTest
             streamToPut.Seek(0, SeekOrigin.Begin);
             try
             {
-                _remoteMachine1.PutFile(SpecialFolderId.AliasFolder, putFileName, streamToPut, "", "");
+                _remoteMachine1.PutFile(SpecialFolderId.AliasFiles, putFileName, streamToPut, "", "");
                 Byte[] bytes = System.IO.File.ReadAllBytes(_ftpServerHelper.LocalFullPath(Path.Combine(aliasFolder, putFileName)));
                 Assert.IsNotNull(bytes, "ReadAllBytes failed");
                 string receivedText = Encoding.Default.GetString(bytes);
@@ -217,7 +217,7 @@ namespace FileServicesTest
             _ftpServerHelper.CreateFileLocal(Path.Combine(aliasFolder, fileToDelete), "something");
             try
             {
-                _remoteMachine1.Delete(SpecialFolderId.AliasFolder, fileToDelete, "", "");
+                _remoteMachine1.Delete(SpecialFolderId.AliasFiles, fileToDelete, "", "");
                 Assert.IsFalse(_ftpServerHelper.FileExistsLocal(Path.Combine(aliasFolder, fileToDelete)), "File is not deleted");
             }
             finally
@@ -233,7 +233,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetDir_ColorChangeFile()
         {
-            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.ColorChangeFolder, false);
+            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.ColorChangeFiles, false);
             bool file1Found = false;
             foreach (RemoteFileSystemInfo remoteFile in list)
             {
@@ -248,7 +248,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetFile_ColorChangeFile()
         {
-            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.ColorChangeFolder, colorChangeFile1, false);
+            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.ColorChangeFiles, colorChangeFile1, false);
             StreamReader reader = new StreamReader(resultStream);
             Assert.IsNotNull(reader, "GetFile failed");
             string receivedText = reader.ReadToEnd();
@@ -268,7 +268,7 @@ namespace FileServicesTest
             streamToPut.Seek(0, SeekOrigin.Begin);
             try
             {
-                _remoteMachine1.PutFile(SpecialFolderId.ColorChangeFolder, putFileName, streamToPut, "", "");
+                _remoteMachine1.PutFile(SpecialFolderId.ColorChangeFiles, putFileName, streamToPut, "", "");
                 // ColorChangeFolder maps to the mcdata folder on disk, not a folder of its own.
                 Byte[] bytes = System.IO.File.ReadAllBytes(_ftpServerHelper.LocalFullPath(Path.Combine("mcdata", putFileName)));
                 Assert.IsNotNull(bytes, "ReadAllBytes failed");
@@ -287,7 +287,7 @@ namespace FileServicesTest
             _ftpServerHelper.CreateFileLocal(Path.Combine("mcdata", fileToDelete), "something");
             try
             {
-                _remoteMachine1.Delete(SpecialFolderId.ColorChangeFolder, fileToDelete, "", "");
+                _remoteMachine1.Delete(SpecialFolderId.ColorChangeFiles, fileToDelete, "", "");
                 Assert.IsFalse(_ftpServerHelper.FileExistsLocal(Path.Combine("mcdata", fileToDelete)), "File is not deleted");
             }
             finally
@@ -303,7 +303,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetDir_BrushFile()
         {
-            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.BrushFolder, false);
+            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.BrushFiles, false);
             bool file1Found = false;
             foreach (RemoteFileSystemInfo remoteFile in list)
             {
@@ -318,7 +318,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetFile_BrushFile()
         {
-            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.BrushFolder, brushFile1, false);
+            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.BrushFiles, brushFile1, false);
             StreamReader reader = new StreamReader(resultStream);
             Assert.IsNotNull(reader, "GetFile failed");
             string receivedText = reader.ReadToEnd();
@@ -338,7 +338,7 @@ namespace FileServicesTest
             streamToPut.Seek(0, SeekOrigin.Begin);
             try
             {
-                _remoteMachine1.PutFile(SpecialFolderId.BrushFolder, putFileName, streamToPut, "", "");
+                _remoteMachine1.PutFile(SpecialFolderId.BrushFiles, putFileName, streamToPut, "", "");
                 Byte[] bytes = System.IO.File.ReadAllBytes(_ftpServerHelper.LocalFullPath( Path.Combine(brushFolder,putFileName)));
                 Assert.IsNotNull(bytes, "ReadAllBytes failed");
                 string receivedText = Encoding.Default.GetString(bytes);
@@ -356,7 +356,7 @@ namespace FileServicesTest
             _ftpServerHelper.CreateFileLocal(Path.Combine(brushFolder,fileToDelete), "something");
             try
             {
-                _remoteMachine1.Delete(SpecialFolderId.BrushFolder, fileToDelete, "", "");
+                _remoteMachine1.Delete(SpecialFolderId.BrushFiles, fileToDelete, "", "");
                 Assert.IsFalse(_ftpServerHelper.FileExistsLocal(Path.Combine(brushFolder, fileToDelete)), "File is not deleted");
             }
             finally
@@ -374,7 +374,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetDir_IndexFile_OnAllRelevantFolders()
         {
-            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.IndexFileFolder, false);
+            IEnumerable<RemoteFileSystemInfo> list = _remoteMachine1.GetDir(SpecialFolderId.IndexFiles, false);
             bool file1Found = false;
             bool file2Found = false;
             bool file3Found = false;
@@ -415,7 +415,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetFile_IndexFile_OnPibIndexFolder()
         {
-            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.IndexFileFolder, indexFile1, false);
+            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.IndexFiles, indexFile1, false);
             StreamReader reader = new StreamReader(resultStream);
             Assert.IsNotNull(reader, "GetFile failed");
             string receivedText = reader.ReadToEnd();
@@ -435,7 +435,7 @@ namespace FileServicesTest
             streamToPut.Seek(0, SeekOrigin.Begin);
             try
             {
-                _remoteMachine1.PutFile(SpecialFolderId.IndexFileFolder, putFileName, streamToPut, "", "");
+                _remoteMachine1.PutFile(SpecialFolderId.IndexFiles, putFileName, streamToPut, "", "");
                 Byte[] bytes = System.IO.File.ReadAllBytes(_ftpServerHelper.LocalFullPath(Path.Combine(indexFolder, putFileName)));
                 Assert.IsNotNull(bytes, "ReadAllBytes failed");
                 string receivedText = Encoding.Default.GetString(bytes);
@@ -455,7 +455,7 @@ namespace FileServicesTest
             _ftpServerHelper.CreateFileLocal(Path.Combine(indexFolder, fileToDelete), "something");
             try
             {
-                _remoteMachine1.Delete(SpecialFolderId.IndexFileFolder, fileToDelete, "", "");
+                _remoteMachine1.Delete(SpecialFolderId.IndexFiles, fileToDelete, "", "");
                 Assert.IsFalse(_ftpServerHelper.FileExistsLocal(Path.Combine(indexFolder, fileToDelete)), "File is not deleted");
             }
             finally
@@ -472,7 +472,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetFile_IndexFile_OnMcMcdataFolder()
         {
-            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.IndexFileFolder, indexFile2, false);
+            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.IndexFiles, indexFile2, false);
             StreamReader reader = new StreamReader(resultStream);
             Assert.IsNotNull(reader, "GetFile failed");
             string receivedText = reader.ReadToEnd();
@@ -494,7 +494,7 @@ namespace FileServicesTest
                 // A new .ndx file put under IndexFileFolder is expected to land in mcdata, not
                 // index. Which of the three folders receives it depends on the service's rules for
                 // each name.
-                _remoteMachine1.PutFile(SpecialFolderId.IndexFileFolder, putFileName, streamToPut, "", "");
+                _remoteMachine1.PutFile(SpecialFolderId.IndexFiles, putFileName, streamToPut, "", "");
                 Byte[] bytes = System.IO.File.ReadAllBytes(_ftpServerHelper.LocalFullPath(Path.Combine(mcdataFolder, putFileName)));
                 Assert.IsNotNull(bytes, "ReadAllBytes failed");
                 string receivedText = Encoding.Default.GetString(bytes);
@@ -513,7 +513,7 @@ namespace FileServicesTest
             _ftpServerHelper.CreateFileLocal(Path.Combine(mcdataFolder, fileToDelete), "something");
             try
             {
-                _remoteMachine1.Delete(SpecialFolderId.IndexFileFolder, fileToDelete, "", "");
+                _remoteMachine1.Delete(SpecialFolderId.IndexFiles, fileToDelete, "", "");
                 Assert.IsFalse(_ftpServerHelper.FileExistsLocal(Path.Combine(mcdataFolder, fileToDelete)), "File is not deleted");
             }
             finally
@@ -530,7 +530,7 @@ namespace FileServicesTest
         [TestMethod]
         public void GetFile_IndexFile_OnMcProgramsFolder()
         {
-            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.IndexFileFolder, indexFile3, false);
+            Stream resultStream = _remoteMachine1.GetFile(SpecialFolderId.IndexFiles, indexFile3, false);
             StreamReader reader = new StreamReader(resultStream);
             Assert.IsNotNull(reader, "GetFile failed");
             string receivedText = reader.ReadToEnd();
@@ -550,7 +550,7 @@ namespace FileServicesTest
             streamToPut.Seek(0, SeekOrigin.Begin);
             try
             {
-                _remoteMachine1.PutFile(SpecialFolderId.IndexFileFolder, indexFile3, streamToPut, "", "");
+                _remoteMachine1.PutFile(SpecialFolderId.IndexFiles, indexFile3, streamToPut, "", "");
                 Byte[] bytes = System.IO.File.ReadAllBytes(_ftpServerHelper.LocalFullPath(Path.Combine(programsFolder, indexFile3)));
                 Assert.IsNotNull(bytes, "ReadAllBytes failed");
                 string receivedText = Encoding.Default.GetString(bytes);
@@ -572,7 +572,7 @@ namespace FileServicesTest
             // block has to recreate it for later tests.
             try
             {
-                _remoteMachine1.Delete(SpecialFolderId.IndexFileFolder, indexFile3, "", "");
+                _remoteMachine1.Delete(SpecialFolderId.IndexFiles, indexFile3, "", "");
                 Assert.IsFalse(_ftpServerHelper.FileExistsLocal(Path.Combine(programsFolder, indexFile3)), "File is not deleted");
             }
             finally
