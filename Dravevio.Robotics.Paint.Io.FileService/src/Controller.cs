@@ -34,7 +34,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// <summary>
         /// 10485760 bytes = 10 × 1024 × 1024, the largest message the file service client accepts.
         /// </summary>
-        readonly int MaxTransfereSize = 10485760;
+        readonly int MaxTransferSize = 10485760;
         string _processId = "Test";
         readonly string FileChangedEventType = "file";
         readonly string CacheUpdatedEventType = "cache";
@@ -125,13 +125,13 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                 return;
             }
 
-            var remoteFileServicecount = _fileServiceIds[remoteFileServiceId];
+            var remoteFileServiceCounter = _fileServiceIds[remoteFileServiceId];
 
             // Removes the subscriber before checking the count, so the service is unsubscribed
             // when the last one leaves.
-            remoteFileServicecount.RemoveFileChangedEvents(fileService);
+            remoteFileServiceCounter.RemoveFileChangedEvents(fileService);
 
-            if (remoteFileServicecount.FileChangeEventCount == 0)
+            if (remoteFileServiceCounter.FileChangeEventCount == 0)
                 GetFileServiceClient().RemoveEvents(ProcessId, remoteFileServiceId, FileChangedEventType);
         }
 
@@ -161,11 +161,11 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                 return;
             }
 
-            var remoteFileServicecount = _fileServiceIds[remoteFileServiceId];
+            var remoteFileServiceCounter = _fileServiceIds[remoteFileServiceId];
 
-            remoteFileServicecount.RemoveCacheUpdatedEvents(remoteFileServices);
+            remoteFileServiceCounter.RemoveCacheUpdatedEvents(remoteFileServices);
 
-            if (remoteFileServicecount.CacheUpdateEventCount == 0)
+            if (remoteFileServiceCounter.CacheUpdateEventCount == 0)
                 GetFileServiceClient().RemoveEvents(ProcessId, remoteFileServiceId, CacheUpdatedEventType);
         }
 
@@ -330,7 +330,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             binding.CloseTimeout = new TimeSpan(0, 0, 30);
             binding.SendTimeout = new TimeSpan(0, 0, 30);
             binding.ReceiveTimeout = TimeSpan.MaxValue;
-            binding.MaxReceivedMessageSize = MaxTransfereSize;
+            binding.MaxReceivedMessageSize = MaxTransferSize;
             EndpointAddress endpointAddress = new EndpointAddress("net.tcp://127.0.0.1:8732/FileService");
             // This callback instance receives the duplex notifications sent by the service.
             FileServiceCallback callback = new FileServiceCallback();

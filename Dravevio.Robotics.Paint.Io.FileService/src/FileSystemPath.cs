@@ -63,15 +63,15 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             itemPath = ConvertToLowerUnixPath(itemPath);
 
             // Empty segments are removed, so "/a//b" and "a/b" both split into ["a","b"].
-            string[] pathSplittype = SplitPath(itemPath);
+            string[] itemPathSplit = SplitPath(itemPath);
             string[] pathSplit = SplitPath(path);
 
             // path can't be longer than item path
-            if (pathSplittype.Length < pathSplit.Length) { return false; }
+            if (itemPathSplit.Length < pathSplit.Length) { return false; }
 
 
             // if we only want the directory and not the subdirectories
-            if (searchOption == SearchOption.TopDirectoryOnly && pathSplit.Length + 1 != pathSplittype.Length)
+            if (searchOption == SearchOption.TopDirectoryOnly && pathSplit.Length + 1 != itemPathSplit.Length)
             {
                 return false;
             }
@@ -79,7 +79,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             // paths within the directory must be the same
             for (int i = 0; i < pathSplit.Length; ++i)
             {
-                if (!pathSplit[i].Equals(pathSplittype[i], StringComparison.OrdinalIgnoreCase))
+                if (!pathSplit[i].Equals(itemPathSplit[i], StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }

@@ -118,8 +118,7 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             {
                 // Only ids greater than zero count as existing here. An id of zero reports false,
                 // unlike Connect, which accepts zero.
-                var result = GetFileServiceFactoryClient().FindFileService(ip) > 0;
-                return result;
+                return GetFileServiceFactoryClient().FindFileService(ip) > 0;
             }
             catch (FaultException x)
             {
@@ -191,11 +190,11 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             try
             {
                 var state = GetFileServiceFactoryClient().CheckConnectionStateOnIp(ip, userName, password);
-                RemoteFileServiceState iPstate;
+                RemoteFileServiceState ipState;
                 // Maps the service's enum onto the local one by name. The TryParse result is
                 // ignored, so an unmatched name yields the default value, Unkown.
-                Enum.TryParse(state.ToString(), out iPstate);
-                return iPstate;
+                Enum.TryParse(state.ToString(), out ipState);
+                return ipState;
             }
             catch (FaultException x)
             {

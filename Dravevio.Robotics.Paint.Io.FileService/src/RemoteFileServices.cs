@@ -270,11 +270,10 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             if (searchOption == SearchOption.TopDirectoryOnly)
                 return GetDir(path, searchPattern);
 
-            IEnumerable<RemoteFileSystemInfo> results;
             //Recursive search 
-            var allFoundIterables = new List<RemoteFileSystemInfo>();
+            var allFound = new List<RemoteFileSystemInfo>();
             var getDirResults = GetDir(path, false);
-            allFoundIterables.AddRange(getDirResults.Where(x => string.IsNullOrEmpty(searchPattern) || searchPattern == "*.*" ||
+            allFound.AddRange(getDirResults.Where(x => string.IsNullOrEmpty(searchPattern) || searchPattern == "*.*" ||
                 PatternMatcher.StrictMatchPattern(searchPattern, x.Name)));
             // Recurses into each subdirectory, one remote call per directory. Names ending in "."
             // are skipped, which covers both . and .. and keeps the walk from looping.
@@ -282,10 +281,9 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             {
                 if (getDirResult.IsDirectory && !getDirResult.Name.EndsWith(".", StringComparison.OrdinalIgnoreCase))
                     //Dont go into . or .. directories
-                    allFoundIterables.AddRange(GetDir(getDirResult.Path, searchPattern, searchOption));
+                    allFound.AddRange(GetDir(getDirResult.Path, searchPattern, searchOption));
             }
-            results = allFoundIterables;
-            return results;
+            return allFound;
         }
 
         public IEnumerable<RemoteFileSystemInfo> GetDir(string path, string searchPattern)

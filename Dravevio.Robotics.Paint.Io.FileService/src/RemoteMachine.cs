@@ -195,10 +195,10 @@ namespace Dravevio.Robotics.Paint.Io.FileService
                     // get everything from IPS, when the machine has one
                     if (_fileServiceIps != null)
                     {
-                        var indexValuesFs = from x in _fileServiceIps.GetDir(path, getCachedVersion)
+                        var indexValuesIps = from x in _fileServiceIps.GetDir(path, getCachedVersion)
                                select new RemoteFileSystemInfo(x.Size, x.Name, String.Empty, x.LastModified, x.IsDirectory);
 
-                        rtn.AddRange(indexValuesFs);
+                        rtn.AddRange(indexValuesIps);
                     }
 
                     return rtn;

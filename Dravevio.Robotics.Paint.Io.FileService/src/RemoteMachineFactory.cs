@@ -23,23 +23,22 @@ namespace Dravevio.Robotics.Paint.Io.FileService
             {
                 // A found machine is reused; CreateMachine is called only when Connect returns
                 // null.
-                RemoteMachine remoteMp4 = null;
-                remoteMp4 = Connect(ip);
+                RemoteMachine remoteMachine = Connect(ip);
 
                 // if null we didn't find one to connect to
-                if (remoteMp4 == null)
+                if (remoteMachine == null)
                 {
-                    remoteMp4 = new RemoteMachine(Controller.Current.GetFileServiceFactoryClient().CreateMachine(Controller.Current.ProcessId, ip, machineName, userName, password, root));
+                    remoteMachine = new RemoteMachine(Controller.Current.GetFileServiceFactoryClient().CreateMachine(Controller.Current.ProcessId, ip, machineName, userName, password, root));
                 }
 
-                if (remoteMp4 != null)
+                if (remoteMachine != null)
                 {
                     // Runs after every successful connect or create, so the server always holds
                     // the latest credentials.
                     UpdateLoginInfo(ip, userName, password);
                 }
 
-                return remoteMp4;
+                return remoteMachine;
             }
 			catch (FaultException faultException)
 			{
