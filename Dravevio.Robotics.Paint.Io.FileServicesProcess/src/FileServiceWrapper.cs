@@ -13,7 +13,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 {
   public class FileServiceWrapper : IDisposable
   {
-    private List<string> _activeProsesses = new List<string>();
+    private List<string> _activeProcesses = new List<string>();
 
     private Dictionary<string, IFileServiceCallback> _fileChangedEventCallBacks = new Dictionary<string, IFileServiceCallback>();
     private Dictionary<string, IFileServiceCallback> _cacheUpdateEventCallBacks = new Dictionary<string, IFileServiceCallback>();
@@ -154,8 +154,8 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
       _fileService = value;
       if (_fileService is CacheFileService)
       {
-        var cacheFSOld = _fileService as CacheFileService;
-        cacheFSOld.CacheUpdateComplete += cacheFS_CacheUpdateComplete;
+        var cacheFSNew = _fileService as CacheFileService;
+        cacheFSNew.CacheUpdateComplete += cacheFS_CacheUpdateComplete;
       }
     }
 
@@ -223,7 +223,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 
       
 
-      var st = e.CachActionInfos.Where(d => !d.FileSystemInfo.IsDirectory).Select(x => new FileChangeObject()
+      var changedFiles = e.CachActionInfos.Where(d => !d.FileSystemInfo.IsDirectory).Select(x => new FileChangeObject()
       {
         FileName = x.FileSystemInfo.Name,
         FileFullPath = x.FileSystemInfo.Path,
@@ -231,13 +231,13 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
       });
 
       Log.Msg(Log.Severity.INFO1, "fileService_CacheUpdateComplete", "Sending cacheupdateEvents for fileServiceId:{0} number of files:{1}",
-                          Id, st.Count());
+                          Id, changedFiles.Count());
 
       foreach (var cback in _fileChangedEventCallBacks.Values)
       {
         try
         {
-          cback.FileChanged(Id, st.ToList());
+          cback.FileChanged(Id, changedFiles.ToList());
         }
         catch (Exception ex)
         {
@@ -248,17 +248,17 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 
     internal void AddActiveProcess(string processId)
     {
-      _activeProsesses.Add(processId);
+      _activeProcesses.Add(processId);
     }
 
     internal void RemoveActiveProcess(string processId)
     {
-      _activeProsesses.Remove(processId);
+      _activeProcesses.Remove(processId);
     }
 
     internal bool HaveActiveProcesses()
     {
-      return _activeProsesses.Count > 0;
+      return _activeProcesses.Count > 0;
     }
 
     internal void RemoveFileChangedEvents(string processId)

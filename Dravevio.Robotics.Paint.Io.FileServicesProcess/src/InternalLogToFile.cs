@@ -57,7 +57,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 			}
 			try
 			{
-				CheckLogFileToUpate();
+				CheckLogFileToUpdate();
 				byte[] bytes = allbytes.ToArray();
 				_writer.Write(bytes, 0, bytes.Length);
 				_writer.Flush();
@@ -87,7 +87,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
 			Console.ResetColor();
 		}
 
-		private void CheckLogFileToUpate()
+		private void CheckLogFileToUpdate()
 		{
 			if (_writer == null)
 			{

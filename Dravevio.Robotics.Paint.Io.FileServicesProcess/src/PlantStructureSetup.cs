@@ -128,10 +128,9 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
     {
       try
       {
-        FileServiceWrapper fileServiceWrapper = null;
         lock (_plantStructureSetupInfo)
         {
-          fileServiceWrapper = new FileServiceWrapper(info, this);
+          var fileServiceWrapper = new FileServiceWrapper(info, this);
           _fileServiceWrappers.Add(fileServiceWrapper);
           return fileServiceWrapper;
 
@@ -192,18 +191,18 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
     {
       lock (_plantStructureSetupInfo)
       {
-        var fileServiceAdapter = GetFileServiceWrapperById(fileServiceId);
-        if (fileServiceAdapter == null)
+        var fileServiceWrapper = GetFileServiceWrapperById(fileServiceId);
+        if (fileServiceWrapper == null)
         {
           var info = _plantStructureSetupInfo.FindFileServiceInfo(fileServiceId);
-          fileServiceAdapter = CreateFileServiceWrapper(info);
+          fileServiceWrapper = CreateFileServiceWrapper(info);
         }
 
-        if (fileServiceAdapter == null)
+        if (fileServiceWrapper == null)
         {
           throw new NullReferenceException("Could not create fileServiceAdapter, check FileServiceProcess log");
         }
-        fileServiceAdapter.AddActiveProcess(processId);
+        fileServiceWrapper.AddActiveProcess(processId);
       }
     }
 
@@ -217,10 +216,10 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
       var list = new List<FileServiceStatus>();
       foreach (var d in _plantStructureSetupInfo.FileServiceInfos)
       {
-        var adapter = GetFileServiceWrapperById(d.Id);
-        if (adapter != null)
+        var wrapper = GetFileServiceWrapperById(d.Id);
+        if (wrapper != null)
         {
-          list.Add(adapter.GetStatus());
+          list.Add(wrapper.GetStatus());
         }
         else
         {

@@ -15,7 +15,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
   public class ServiceHoster
   {
     private bool _started;
-    private readonly int MaxTransfereSize = 10 * 1024 * 1024;
+    private readonly int MaxTransferSize = 10 * 1024 * 1024;
     private AutoResetEvent _running = new AutoResetEvent(false);
 
     public ServiceHoster()
@@ -62,7 +62,7 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess
           NetTcpBinding tcpb2 = new NetTcpBinding();
           tcpb2.SendTimeout = new TimeSpan(0, 0, 30);
           tcpb2.Security.Mode = SecurityMode.None;
-          tcpb2.MaxReceivedMessageSize = this.MaxTransfereSize;
+          tcpb2.MaxReceivedMessageSize = this.MaxTransferSize;
 
           fileServiceHost.AddServiceEndpoint(typeof(IFileServiceService), tcpb2, "FileService");
 

@@ -27,9 +27,9 @@ namespace Dravevio.Robotics.Paint.Io.FileServicesProcess.Info
         public PlantStructureSetupInfo()
         {}
 
-        internal void UpdateFileServiceInfos(IEnumerable<FileServiceWrapper> fileServiceAdapters)
+        internal void UpdateFileServiceInfos(IEnumerable<FileServiceWrapper> fileServiceWrappers)
         {
-            foreach (FileServiceWrapper x in fileServiceAdapters.Where(x => FileServiceInfos.Any(d => d.Id == x.Id) == false))
+            foreach (FileServiceWrapper x in fileServiceWrappers.Where(x => FileServiceInfos.Any(d => d.Id == x.Id) == false))
             {
                 _fileServiceInfos.Add(x.Info);    
             }
