@@ -37,13 +37,13 @@ namespace WorkobjectConnections
                             // ignored.
                             if (num.Equals(number))
                             {
-                                ProgramInfo infos = new ProgramInfo() { Name = name, Number = num };
+                                ProgramInfo programInfo = new ProgramInfo() { Name = name, Number = num };
                                 foreach (XmlNode wobjNode in XmlHelper.FindChildNodes(node, "WorkObject"))
                                 {
                                     string wobjName = XmlHelper.ReadAttributeString(wobjNode, "Name");
                                     string wobjModule = XmlHelper.ReadAttributeString(wobjNode, "Module");
                                     WorkobjectInfo wobjInfo = new WorkobjectInfo() { Name = wobjName, ModuleName = wobjModule };
-                                    infos.WorkobjectInfo.Add(wobjInfo);
+                                    programInfo.WorkobjectInfo.Add(wobjInfo);
                                     foreach (XmlNode scNode in XmlHelper.FindChildNodes(wobjNode, "SmartComponent"))
                                     {
                                         string scName = XmlHelper.ReadAttributeString(scNode, "Name");
@@ -58,7 +58,7 @@ namespace WorkobjectConnections
                                 }
                                 // A matching program with no WorkObject children still returns a
                                 // non-null, empty result.
-                                return infos;
+                                return programInfo;
                             }
                         }
                     }

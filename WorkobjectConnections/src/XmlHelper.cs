@@ -221,11 +221,11 @@ namespace WorkobjectConnections
 		/// <summary>
 		/// Add the x, y and z values of the given Vector3 as attributes of the given node
 		/// </summary>
-		public static void AddAttributeVector3(XmlDocument dom, XmlElement vecNode, Vector3 mat)
+		public static void AddAttributeVector3(XmlDocument dom, XmlElement vecNode, Vector3 vec)
 			{
-			AddAttribute(dom, vecNode, "x", mat.x);
-			AddAttribute(dom, vecNode, "y", mat.y);
-			AddAttribute(dom, vecNode, "z", mat.z);
+			AddAttribute(dom, vecNode, "x", vec.x);
+			AddAttribute(dom, vecNode, "y", vec.y);
+			AddAttribute(dom, vecNode, "z", vec.z);
 			}
 		/// <summary>
 		/// Read the internal parameters (elements and attributes) of the geven Vector3 node
