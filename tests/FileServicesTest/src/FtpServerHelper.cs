@@ -73,10 +73,10 @@ namespace FileServicesTest
             {
                 Directory.CreateDirectory(destination);
             }
-            string[] array = new string[] { "DistributionRules.xml", "PlantStructureSetup.xml" };
-            for (int i = 0; i <= array.Length - 1; i++)
+            string[] resources = new string[] { "DistributionRules.xml", "PlantStructureSetup.xml" };
+            for (int i = 0; i <= resources.Length - 1; i++)
             {
-                string resource = array[i];
+                string resource = resources[i];
                 string destinationFileName = Path.Combine(destination, resource);
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 string resourceName = "FileServicesTest.Test." + resource;

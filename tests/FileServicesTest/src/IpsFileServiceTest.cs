@@ -65,8 +65,8 @@ namespace FileServicesTest
             var directory2 = Path.Combine(testFolder1, testFolder2);
             _ftpServerHelper.CreateDirectoryLocal(directory2);
 
-            var fileinfos = Path.Combine(directory2, testFile);
-            _ftpServerHelper.CreateFileLocal(fileinfos, testFileText);
+            var filePath = Path.Combine(directory2, testFile);
+            _ftpServerHelper.CreateFileLocal(filePath, testFileText);
         }
 
         private static void CleanDefaultFileStructure()
