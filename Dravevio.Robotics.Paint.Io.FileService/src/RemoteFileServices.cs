@@ -539,9 +539,9 @@ namespace Dravevio.Robotics.Paint.Io.FileService
         /// </summary>
         private IEnumerable<RemoteFileSystemInfo> GetDirRemote(string path, bool getCachedVersion = false)
         {
-            var sFileSystemInfos = GetFileServiceClient().GetDir(_remoteFileServiceId, path, getCachedVersion);
+            var serviceFileSystemInfos = GetFileServiceClient().GetDir(_remoteFileServiceId, path, getCachedVersion);
             var fileSystemInfos = new List<RemoteFileSystemInfo>();
-            foreach (var fileSystemInfo in sFileSystemInfos)
+            foreach (var fileSystemInfo in serviceFileSystemInfos)
             {
                 fileSystemInfos.Add(new RemoteFileSystemInfo(fileSystemInfo.Size, fileSystemInfo.Name,
                     fileSystemInfo.Path,

@@ -138,12 +138,12 @@ namespace SC_SprayFan
             return null;
         }
 
-        public Attachment GetAttachmentAsChild(IAttachableChild iAc)
+        public Attachment GetAttachmentAsChild(IAttachableChild child)
         {
             Station curStation = Station.ActiveStation;
             foreach (var att in curStation.Attachments)
             {
-                if (att.AttachmentChild == iAc)
+                if (att.AttachmentChild == child)
                 {
                     return att;
                 }

@@ -51,12 +51,12 @@ namespace WorkobjectConnections
                                     continue;
                                 // The path is handed over whole, so its first segment is searched
                                 // again among the children of the top-level component.
-                                SmartComponent connNode = (names.Count == 1 ? gcomp : Helper.GetScFromStation(names, gcomp.ChildInstances.ToList())) as SmartComponent;
+                                SmartComponent connectedComponent = (names.Count == 1 ? gcomp : Helper.GetScFromStation(names, gcomp.ChildInstances.ToList())) as SmartComponent;
                                 // A component without the listed property is skipped like a
                                 // missing one.
-                                if (connNode != null && connNode.Properties.Contains(scInfo.Property))
+                                if (connectedComponent != null && connectedComponent.Properties.Contains(scInfo.Property))
                                 {
-                                    connNode.Properties[scInfo.Property].Value = wobj;
+                                    connectedComponent.Properties[scInfo.Property].Value = wobj;
                                 }
                             }
                         }
@@ -94,10 +94,10 @@ namespace WorkobjectConnections
                         // entry only, and the rest are still cleared.
                         if (gcomp == null)
                             continue;
-                        SmartComponent connNode = (names.Count == 1 ? gcomp : Helper.GetScFromStation(names, gcomp.ChildInstances.ToList())) as SmartComponent;
-                        if (connNode != null && connNode.Properties.Contains(scInfo.Property))
+                        SmartComponent connectedComponent = (names.Count == 1 ? gcomp : Helper.GetScFromStation(names, gcomp.ChildInstances.ToList())) as SmartComponent;
+                        if (connectedComponent != null && connectedComponent.Properties.Contains(scInfo.Property))
                         {
-                            connNode.Properties[scInfo.Property].Value = null;
+                            connectedComponent.Properties[scInfo.Property].Value = null;
                         }
                     }
                 }

@@ -74,7 +74,7 @@ namespace FileServicesTest
             CleanDefaultFileStructure();
         }
 
-        #region [Progams test]
+        #region [Programs test]
         [TestMethod]
         public void GetDir_ProgramsFile()
         {
